@@ -1,0 +1,31 @@
+using ZenleVia.UnityUtils.Common.Attributes;
+using UnityEngine;
+
+namespace ZenleVia.PlanetFactory
+{
+    /// <summary>
+    /// Turns the directional light so it shines from the sun position toward the camera, keeping
+    /// the viewed side lit.
+    /// </summary>
+    public class SunLightFollow : MonoBehaviour
+    {
+        [InfoBox("Probably always 0,0,0")]
+        [SerializeField] private Vector3 sunPosition = new Vector3(0f, 0f, 0f);
+
+        private CameraManager cameraManager;
+
+        void Start()
+        {
+            cameraManager = CameraManager.Instance;
+        }
+
+        void Update()
+        {
+            // Nothing happens when no CameraManager existed at Start.
+            if (cameraManager == null) return;
+
+            Vector3 lightDir = cameraManager.TargetCamera.transform.position - sunPosition;
+            transform.rotation = Quaternion.LookRotation(lightDir.normalized);
+        }
+    }
+}
