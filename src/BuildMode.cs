@@ -263,7 +263,7 @@ namespace ZenleVia.PlanetFactory
                 }
             }
 
-            bool hasSpace = tile.CanHoldContent(data.Prefab).Success;
+            bool hasSpace = tile.CanHoldContent(data.Prefab).ok;
             // Placement is valid only when the tile has room and every cost is covered.
             netIsValidPlacement.Value = hasSpace && hasResources;
 

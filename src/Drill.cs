@@ -1,8 +1,5 @@
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
-using ZenleVia.UI;
-using ZenleVia.UniTerminal;
-using ZenleVia.Utils;
 using Unity.Netcode;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using ZenleVia.UnityUtils.Runtime.ActionStacks.Actions;
-using ZenleVia.UnityUtils.Runtime.Debugging.Terminal;
 using TMPro;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;

@@ -4,8 +4,6 @@ using System.Linq;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
-using ZenleVia.PlanetFactory.Structures.Conveyors;
-using ZenleVia.Utils;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using ZenleVia.PlanetFactory.Databases;
-using ZenleVia.Utils;
 using TMPro;
 using UnityEngine;
 

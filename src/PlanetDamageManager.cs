@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZenleVia.Logging;
 using ZenleVia.PlanetFactory.HexSphere;
+using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using ZenleVia.Util;
 using ZenleVia.Util.UniTerminal;
 using Unity.Netcode;

@@ -164,7 +164,7 @@ namespace ZenleVia.PlanetFactory
         {
             // Inland needs every neighbor in the biome; Edge needs at least one outside it.
             return tile.Data.Biome == cfg.Biome &&
-                   tile.CanHoldContent(cfg.Prefab).canPlace &&
+                   tile.CanHoldContent(cfg.Prefab).ok &&
                    cfg.resourceLocation switch
                    {
                        ResourceConfig.ResourceLocation.Inland => tile.Neighbors.All(t => t.Data.Biome == cfg.Biome),
@@ -187,7 +187,7 @@ namespace ZenleVia.PlanetFactory
         private void PlaceFeature(HexTile tile, ResourceConfig cfg)
         {
             // Create a context for the prefab and tile
-            var context = cfg.Prefab.MakePlacementContext(tile);
+            var context = cfg.Prefab.MakePlacementContext(tile, 0);
             // Parented to the planet so the feature moves with it.
             NetworkTileContentBase feature = GameObject.Instantiate(cfg.Prefab, tile.Planet.transform);
             feature.Initialize(cfg.FeatureDefinition.Value.ID);

@@ -1,5 +1,4 @@
 using ZenleVia.Logging;
-using ZenleVia.StationMenuLoader;
 using ZenleVia.Util;
 using ZenleVia.Util.Networking;
 
@@ -14,7 +13,6 @@ using Unity.Collections;
 
 using UnityEngine;
 using UnityEngine.Events;
-using ZenleVia.UniTerminal.Action;
 
 namespace ZenleVia.PlanetFactory
 {
@@ -115,7 +113,7 @@ namespace ZenleVia.PlanetFactory
 		/// This lookup stays empty until both the player and planet references resolve on this
 		/// peer.
 		/// </summary>
-		public (NetworkPlayer, NetworkPlanet)? GetPlayerObjects(ulong clientId) =>
+		public (NetworkPlayer player, NetworkPlanet planet)? GetPlayerObjects(ulong clientId) =>
 			playerLookup.TryGetValue(clientId, out var v) ? v : null;
 
 		public NetworkPlayer GetPlayer(ulong clientId) =>

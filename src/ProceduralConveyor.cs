@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZenleVia.DLog;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using Unity.Netcode;

@@ -3,7 +3,6 @@ using Unity.Netcode;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using ZenleVia.UnityUtils.Common.Attributes;
-using ZenleVia.UnityUtils.Common.BasicStateMachine;
 using UnityEngine;
 
 namespace ZenleVia.PlanetFactory

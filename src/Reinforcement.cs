@@ -1,4 +1,3 @@
-using ZenleVia.PlanetFactory.Networking;
 using ZenleVia.UnityUtils.Common.Attributes;
 using Unity.Netcode;
 using UnityEngine;

@@ -30,7 +30,7 @@ namespace ZenleVia.PlanetFactory
         /// <summary>
         /// Exit buttons capture the value this field has when they are built, not any later one.
         /// </summary>
-        private Action exitModeAction;
+        private System.Action exitModeAction;
 
         private readonly Dictionary<InputAction, ToolbarButton> buttonMap = new();
         private readonly List<ToolbarButton> defaultButtons = new();
@@ -344,7 +344,7 @@ namespace ZenleVia.PlanetFactory
             return button;
         }
 
-        private async Task<ToolbarButton> CreateToolbarButtonAsync(string name, Sprite icon, string keybindingText, Action onClick, Type behaviorType = null)
+        private async Task<ToolbarButton> CreateToolbarButtonAsync(string name, Sprite icon, string keybindingText, System.Action onClick, Type behaviorType = null)
         {
             // Wraps a parameterless callback. A null onClick stays null, so no listener is added.
             return await CreateToolbarButtonAsync(name, icon, keybindingText, onClick is not null ? _ => onClick() : null, behaviorType);

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using ZenleVia.Logging;
 using ZenleVia.PlanetFactory.Databases;
-using ZenleVia.PlanetFactory.HexSphere.States.Tiles;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
-using ZenleVia.PlanetFactory.Input;
 using ZenleVia.UnityUtils.Runtime;
 using ZenleVia.Util.UniTerminal;
-using ZenleVia.Utils;
 using Unity.Netcode;
 using UnityEngine;
 
@@ -381,8 +378,8 @@ namespace ZenleVia.PlanetFactory
                 Quaternion fxRot = Quaternion.FromToRotation(Vector3.up, hexTile.Normal);
                 ParticleManager.Instance.Play(fx, fxPos, fxRot);
             }
-            // A cancelled attack plays the Destruct sound; otherwise the Hit sound plays.
-            WeaponItemData.WeaponAudioType destructionAudioType = ongoingAttacks[attackId].isCancelled ? WeaponItemData.WeaponAudioType.Destruct : WeaponItemData.WeaponAudioType.Hit;
+            // A cancelled attack plays the Cancel sound; otherwise the Hit sound plays.
+            WeaponItemData.WeaponAudioType destructionAudioType = ongoingAttacks[attackId].isCancelled ? WeaponItemData.WeaponAudioType.Cancel : WeaponItemData.WeaponAudioType.Hit;
             AudioManager.Instance.PlayAudioAtPoint(ongoingAttacks[attackId].weaponData.GetAudioResource(destructionAudioType), visual.transform.position, AudioManager.AudioType.SFX);
             Destroy(visual);
             attackVisuals.Remove(attackId);
@@ -402,7 +399,7 @@ namespace ZenleVia.PlanetFactory
                 return;
 
 
-            GameObject projectileGO = Instantiate(weaponData.ProjectileFXPrefab);
+            GameObject projectileGO = Instantiate(weaponData.ProjectilePrefab);
             // Both players must be resolvable locally; otherwise the instantiated projectile is
             // discarded.
             if (!PlayerManager.Instance.GetPlayerObjects(args.SourcePlayerId).HasValue || !PlayerManager.Instance.GetPlayerObjects(args.TargetPlayerId).HasValue)

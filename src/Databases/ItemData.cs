@@ -1,6 +1,4 @@
 using ZenleVia.Logging;
-using ZenleVia.PlanetFactory.FlowWizards;
-using ZenleVia.PlanetFactory.Items;
 using ZenleVia.UnityUtils.Common.Attributes;
 using System;
 using System.Collections.Generic;
@@ -20,7 +18,7 @@ namespace ZenleVia.PlanetFactory.Databases
     /// <code><see cref="UIWizard"/> for 2D/3D related visuals within the GUI. (just make one with the <code>[CreateAssetMenu]</code> attribute based on a <see cref="ScriptableObject"/> derived type.</code>
     /// </summary>
     [Serializable]
-    public class ItemData : ITooltipData
+    public partial class ItemData : ITooltipData
     {
         /// <summary>
         /// Stays 0 (ItemID.INVALID_ID) until an id is assigned through the internal ItemID setter.

@@ -9,7 +9,7 @@ using UnityEngine.AddressableAssets;
 namespace ZenleVia.PlanetFactory.Databases
 {
     [CreateAssetMenu(fileName = "new ItemDatabase", menuName = "PlanetFactory/Databases/Items/ItemDatabase")]
-    public class ItemDatabase : Database<ItemDatabase, ItemID, ItemData, ItemDefinition>
+    public partial class ItemDatabase : Database<ItemDatabase, ItemID, ItemData, ItemDefinition>
     {
         [SerializeField]
         private List<AssetReferenceT<ItemSubDatabase>> subDatabases;

@@ -6,10 +6,7 @@ namespace ZenleVia.PlanetFactory.Databases
     /// <summary>
     /// Asset wrapper that exposes one ItemData to the database.
     /// </summary>
-    [CreateAssetMenu(fileName = "new ItemDefinition", menuName = "PlanetFactory/Definitions/ItemDefinition")]
-    public class ItemDefinition : DatabaseValueWrapper<ItemData>
+    public partial class ItemDefinition : DatabaseValueWrapper<ItemData>
     {
-        [InlineInspector, SerializeField] protected ItemData itemData;
-        public override ItemData Value => itemData;
     }
 }

@@ -7,7 +7,7 @@ namespace ZenleVia.PlanetFactory.Databases
     /// It will have you choose the database it will be stored in. To change or view the <see cref="ItemID"/>, expand the serialized reference item in the inspector.
     /// </summary>
     [CreateAssetMenu(fileName = "new ItemDefinition", menuName = "PlanetFactory/Definitions/ItemDefinition")]
-    public class ItemDefinition : DatabaseValueWrapper<ItemData>
+    public partial class ItemDefinition : DatabaseValueWrapper<ItemData>
     {
         /// <summary>
         /// SerializeReference keeps the runtime subtype, such as WeaponItemData, so the subclass

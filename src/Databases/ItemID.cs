@@ -6,12 +6,13 @@ using UnityEngine.UIElements;
 namespace ZenleVia.PlanetFactory.Databases
 {
     [Serializable]
-    public struct ItemID : INetworkSerializable, IEquatable<ItemID>
+    public partial struct ItemID : INetworkSerializable, IEquatable<ItemID>
     {
         /// <summary>
         /// Zero means "no item", so default(ItemID) is always invalid.
         /// </summary>
         public const ushort INVALID_ID = 0;
+        public static readonly ItemID None = default;
 
         [SerializeField]
         private ushort id;

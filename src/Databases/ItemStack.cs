@@ -9,7 +9,7 @@ namespace ZenleVia.PlanetFactory.Databases
     /// Defines a stack of items with an <see cref="ItemID"/> and quantity. 
     /// </summary>
     [System.Serializable]
-    public struct ItemStack : INetworkSerializable, System.IEquatable<ItemStack>
+    public partial struct ItemStack : INetworkSerializable, System.IEquatable<ItemStack>
     {
         public ItemID itemID;
         public int quantity;

@@ -6,8 +6,7 @@ namespace ZenleVia.PlanetFactory.Databases
     /// <summary>
     /// Concrete non-generic subclass, so Unity can create this sub-database as an asset.
     /// </summary>
-    [CreateAssetMenu(fileName = "ItemSubDatabase", menuName = "PlanetFactory/Databases/Items/ItemSubDatabase")]
-    public class ItemSubDatabase : SubDatabase<ItemData, ItemDefinition>
+    public partial class ItemSubDatabase : SubDatabase<ItemData, ItemDefinition>
     {
         
     }

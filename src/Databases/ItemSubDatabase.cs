@@ -9,7 +9,7 @@ namespace ZenleVia.PlanetFactory.Databases
     /// files that will actually load in game to grab necessary data.
     /// </summary>
     [CreateAssetMenu(fileName = "ItemSubDatabase", menuName = "PlanetFactory/Databases/Items/ItemSubDatabase")]
-    public class ItemSubDatabase : SubDatabase<ItemData, ItemDefinition>
+    public partial class ItemSubDatabase : SubDatabase<ItemData, ItemDefinition>
     {
 
     }

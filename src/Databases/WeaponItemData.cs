@@ -1,5 +1,3 @@
-using ZenleVia.PlanetFactory.FlowWizards;
-using ZenleVia.PlanetFactory.Items;
 using ZenleVia.UnityUtils.Common;
 using System;
 using System.Collections.Generic;

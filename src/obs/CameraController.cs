@@ -1,6 +1,7 @@
 using System;
 using ZenleVia.PlanetFactory.HexSphere;
 using ZenleVia.UnityUtils.Common;
+using ZenleVia.UnityUtils.Common.Attributes;
 using ZenleVia.UnityUtils.Input;
 using UnityEngine;
 

@@ -175,10 +175,10 @@ namespace ZenleVia.PlanetFactory.HexSphere.Tiles
 
             // Create a temporary placement context to query rules. Rotation 0 by default.
             var ctx = new PlacementContext(
-                origin: this,
-                footprint: content.Footprint,
-                content: content,
-                rotation: 0
+                Tile: this,
+                Footprint: content.Footprint,
+                Content: content,
+                FacingNeighborIndex: 0
             );
 
             return content.PlacementProfile.CanPlace(ctx);

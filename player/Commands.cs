@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using ZenleVia.Util.UniTerminal;
+
+namespace ZenleVia.PlanetFactory.Player
+{
+    /// <summary>
+    /// Runs the player's standard-input commands (DESIGN.md): devices, UI, waiting, the console and quit.
+    /// A command that lasts (a held key, a wait) keeps the next one back until it is over.
+    /// </summary>
+    public class Commands
+    {
+        private float busyUntil = -1f;
+        private string heldControl;
+
+        /// <summary>True when no held key or wait keeps the next command back.</summary>
+        public bool Ready
+        {
+            get
+            {
+                if (Time.time < busyUntil) return false;
+                if (heldControl != null)
+                {
+                    InputSystem.SetControl(heldControl, 0f);
+                    heldControl = null;
+                    busyUntil = Time.time + 0.0001f;
+                    return false;
+                }
+                return true;
+            }
+        }
+
+        public void Run(string line)
+        {
+            string[] parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return;
+            string rest = line.Trim().Length > parts[0].Length ? line.Trim().Substring(parts[0].Length + 1) : "";
+            try
+            {
+                switch (parts[0])
+                {
+                    case "key":
+                        heldControl = parts[1];
+                        InputSystem.SetControl(heldControl, 1f);
+                        busyUntil = parts.Length > 2 ? Time.time + Number(parts[2]) : Time.time + 0.0001f;
+                        break;
+                    case "mouse":
+                        InputSystem.SetPointerPosition(new Vector2(Number(parts[1]), Number(parts[2])));
+                        break;
+                    case "scroll":
+                        InputSystem.AddScroll(Number(parts[1]));
+                        break;
+                    case "click":
+                        Click(rest);
+                        break;
+                    case "type":
+                        Type(parts[1], parts.Length > 2 ? parts[2] : "");
+                        break;
+                    case "choose":
+                        Choose(parts[1], (int)Number(parts[2]));
+                        break;
+                    case "wait":
+                        busyUntil = Time.time + Number(parts[1]);
+                        break;
+                    case "screen":
+                        Console.WriteLine(Screen());
+                        break;
+                    case "console":
+                        UniTerminal.Open();
+                        UniTerminal.Execute(line.Substring(line.IndexOf("console", StringComparison.Ordinal) + 8).TrimStart(' '));
+                        UniTerminal.Close();
+                        break;
+                    case "quit":
+                        Application.Quit();
+                        break;
+                    default:
+                        Console.WriteLine($"Unknown command: {parts[0]}");
+                        break;
+                }
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+            {
+                Console.WriteLine($"Bad arguments for {parts[0]}: {line}");
+            }
+        }
+
+        private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        private static IEnumerable<T> Active<T>() where T : Component =>
+            UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None)
+                .Where(c => c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled));
+
+        private static string Label(Component c)
+        {
+            TMP_Text text = c.GetComponentInChildren<TMP_Text>();
+            return text != null && !string.IsNullOrEmpty(text.text) ? text.text : c.gameObject.name;
+        }
+
+        private static void Click(string name)
+        {
+            Button button = Active<Button>().FirstOrDefault(b => Label(b) == name || b.gameObject.name == name);
+            if (button == null)
+            {
+                Console.WriteLine($"No active button '{name}'.");
+            }
+            else if (!button.interactable)
+            {
+                Console.WriteLine($"Button '{name}' can't be clicked.");
+            }
+            else
+            {
+                button.onClick.Invoke();
+            }
+        }
+
+        private static void Type(string name, string text)
+        {
+            TMP_InputField field = Active<TMP_InputField>().FirstOrDefault(f => f.gameObject.name == name);
+            if (field == null) Console.WriteLine($"No active input field '{name}'.");
+            else field.text = text;
+        }
+
+        private static void Choose(string name, int index)
+        {
+            TMP_Dropdown dropdown = Active<TMP_Dropdown>().FirstOrDefault(d => d.gameObject.name == name);
+            Toggle toggle = Active<Toggle>().FirstOrDefault(t => t.gameObject.name == name);
+            if (dropdown != null) dropdown.value = index;
+            else if (toggle != null) toggle.isOn = index != 0;
+            else Console.WriteLine($"No active dropdown or toggle '{name}'.");
+        }
+
+        /// <summary>What is on screen: active texts, buttons, input fields, dropdowns, toggles, and what the pointer is over.</summary>
+        public static string Screen()
+        {
+            var sb = new StringBuilder("--- screen ---\n");
+            foreach (TMP_Text text in Active<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.GetComponentInParent<Selectable>() == null))
+            {
+                sb.AppendLine($"text  {text.gameObject.name}: {text.text}");
+            }
+            foreach (Button button in Active<Button>())
+            {
+                sb.AppendLine($"button '{Label(button)}'{(button.interactable ? "" : " (can't be clicked)")}");
+            }
+            foreach (TMP_InputField field in Active<TMP_InputField>())
+            {
+                sb.AppendLine($"input {field.gameObject.name}: \"{field.text}\"{(field.interactable ? "" : " (disabled)")}");
+            }
+            foreach (TMP_Dropdown dropdown in Active<TMP_Dropdown>())
+            {
+                string options = string.Join(", ", dropdown.options.Select((o, i) => i == dropdown.value ? $"[{i}: {o.text}]" : $"{i}: {o.text}"));
+                sb.AppendLine($"dropdown {dropdown.gameObject.name}: {options}");
+            }
+            foreach (Toggle toggle in Active<Toggle>())
+            {
+                sb.AppendLine($"toggle {toggle.gameObject.name}: {(toggle.isOn ? "on" : "off")}");
+            }
+            Vector2 pointer = Mouse.current.position.ReadValue();
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = pointer }, hits);
+            string over = hits.Count > 0 ? hits[0].gameObject.name : "nothing";
+            sb.Append($"pointer ({pointer.x:0}, {pointer.y:0}) over {over}");
+            return sb.ToString();
+        }
+    }
+}

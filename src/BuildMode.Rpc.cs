@@ -1,0 +1,84 @@
+using System.Linq;
+using ZenleVia.Logging;
+using ZenleVia.PlanetFactory.Databases;
+using ZenleVia.PlanetFactory.HexSphere.Tiles;
+using Unity.Netcode;
+
+namespace ZenleVia.PlanetFactory
+{
+    public partial class BuildMode
+    {
+        /// <summary>
+        /// Share of the placement costs given back when a built structure is removed; a cancelled
+        /// delivery gives back everything.
+        /// </summary>
+        private const float RemovalRefundRatio = 0.5f;
+
+        /// <summary>
+        /// Answers the owner's hover by writing netIsValidPlacement; an unknown tile is invalid.
+        /// </summary>
+        [Rpc(SendTo.Server)]
+        private void RequestPlacementValidationServerRpc(int tileId, TileContentID id)
+        {
+            HexTile tile = targetPlanetSphere?.GetTile(tileId);
+            if (tile == null)
+            {
+                netIsValidPlacement.Value = false;
+                return;
+            }
+
+            ValidatePlacement(tile, id);
+        }
+
+        /// <summary>
+        /// Validates again on the server, orders the delivery and, once it is accepted, takes the
+        /// placement costs from the player's resources.
+        /// </summary>
+        [Rpc(SendTo.Server)]
+        private void PlaceServerRpc(TileContentID id, int tileId, int rotationIndex)
+        {
+            HexTile tile = targetPlanetSphere?.GetTile(tileId);
+            if (tile == null) return;
+
+            ValidatePlacement(tile, id);
+            if (!netIsValidPlacement.Value) return;
+
+            if (!StructureDeliveryManager.Instance.RequestStructureDelivery(id, tile, rotationIndex, OwnerClientId))
+                return;
+
+            foreach (ItemStack cost in structureDatabase.GetStructureByID(id).PlacementCosts)
+                player.PlayerResources.RemoveResource(cost.itemID, cost.quantity);
+
+            DLogger.LogDev($"Placed structure {id} on tile {tileId}", this, LogCategory);
+        }
+
+        /// <summary>
+        /// Cancels a pending delivery of the structure on the tile (full refund) or despawns the built
+        /// structure (partial refund). Does nothing when the tile holds neither.
+        /// </summary>
+        [Rpc(SendTo.Server)]
+        private void RemoveServerRpc(int tileId, TileContentID id)
+        {
+            HexTile tile = targetPlanetSphere?.GetTile(tileId);
+            if (tile == null) return;
+
+            TileContentData data = structureDatabase.GetStructureByID(id);
+            foreach (ITileContent content in tile.AllContents.ToArray())
+            {
+                if (content is PendingStructureProxy proxy && proxy.StructureID == id)
+                {
+                    StructureDeliveryManager.Instance.CancelDelivery(proxy.Args.DeliveryId);
+                    RefundResources(data, 1f);
+                    return;
+                }
+
+                if (content is IStructure structure && structure.ID == id && content is NetworkBehaviour networkContent)
+                {
+                    networkContent.NetworkObject.Despawn();
+                    RefundResources(data, RemovalRefundRatio);
+                    return;
+                }
+            }
+        }
+    }
+}

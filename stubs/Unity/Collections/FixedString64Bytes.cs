@@ -1,0 +1,54 @@
+// Stand-in for Unity.Collections' FixedString64Bytes (part of the Unity Collections package, which can't run here).
+using System;
+using System.Runtime.CompilerServices;
+using System.Text;
+
+namespace Unity.Collections
+{
+    [InlineArray(62)]
+    internal struct FixedBytes62
+    {
+        private byte element;
+    }
+
+    /// <summary>
+    /// An unmanaged UTF-8 string of at most 61 bytes (64 bytes in all with its length).
+    /// </summary>
+    public struct FixedString64Bytes : IEquatable<FixedString64Bytes>
+    {
+        /// <summary>Largest number of UTF-8 bytes the string holds.</summary>
+        public const int UTF8MaxLengthInBytes = 61;
+
+        private ushort utf8LengthInBytes;
+        private FixedBytes62 bytes;
+
+        /// <summary>Copies <paramref name="source"/>; throws ArgumentException when it needs more than 61 UTF-8 bytes.</summary>
+        public FixedString64Bytes(string source)
+        {
+            source ??= string.Empty;
+            int n = Encoding.UTF8.GetByteCount(source);
+            if (n > UTF8MaxLengthInBytes)
+                throw new ArgumentException($"String of {n} UTF-8 bytes does not fit FixedString64Bytes (max {UTF8MaxLengthInBytes}).");
+            bytes = default;
+            utf8LengthInBytes = (ushort)Encoding.UTF8.GetBytes(source, bytes);
+        }
+
+        /// <summary>Length in UTF-8 bytes.</summary>
+        public readonly int Length => utf8LengthInBytes;
+
+        public static implicit operator FixedString64Bytes(string s) => new(s);
+
+        public override readonly string ToString() => Encoding.UTF8.GetString(((ReadOnlySpan<byte>)bytes)[..utf8LengthInBytes]);
+
+        public readonly bool Equals(FixedString64Bytes other) =>
+            ((ReadOnlySpan<byte>)bytes)[..utf8LengthInBytes].SequenceEqual(((ReadOnlySpan<byte>)other.bytes)[..other.utf8LengthInBytes]);
+
+        public override readonly bool Equals(object obj) => obj is FixedString64Bytes o && Equals(o);
+
+        public override readonly int GetHashCode() => ToString().GetHashCode();
+
+        public static bool operator ==(FixedString64Bytes a, FixedString64Bytes b) => a.Equals(b);
+
+        public static bool operator !=(FixedString64Bytes a, FixedString64Bytes b) => !a.Equals(b);
+    }
+}
