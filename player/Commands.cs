@@ -19,6 +19,7 @@ namespace ZenleVia.PlanetFactory.Player
     public class Commands
     {
         private float busyUntil = -1f;
+        private int busyFrame = -1;
         private string heldControl;
 
         /// <summary>True when no held key or wait keeps the next command back.</summary>
@@ -26,12 +27,12 @@ namespace ZenleVia.PlanetFactory.Player
         {
             get
             {
-                if (Time.time < busyUntil) return false;
+                if (Time.frameCount <= busyFrame || Time.time < busyUntil) return false;
                 if (heldControl != null)
                 {
                     InputSystem.SetControl(heldControl, 0f);
                     heldControl = null;
-                    busyUntil = Time.time + 0.0001f;
+                    busyFrame = Time.frameCount;
                     return false;
                 }
                 return true;
@@ -50,7 +51,7 @@ namespace ZenleVia.PlanetFactory.Player
                     case "key":
                         heldControl = parts[1];
                         InputSystem.SetControl(heldControl, 1f);
-                        busyUntil = parts.Length > 2 ? Time.time + Number(parts[2]) : Time.time + 0.0001f;
+                        busyUntil = parts.Length > 2 ? Time.time + Number(parts[2]) : 0f;
                         break;
                     case "mouse":
                         InputSystem.SetPointerPosition(new Vector2(Number(parts[1]), Number(parts[2])));
@@ -90,6 +91,8 @@ namespace ZenleVia.PlanetFactory.Player
             {
                 Console.WriteLine($"Bad arguments for {parts[0]}: {line}");
             }
+            // Every command takes at least one frame, so the next one sees what this one caused.
+            busyFrame = Time.frameCount;
         }
 
         private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -1,9 +1,11 @@
+using TMPro;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.Video;
 using ZenleVia.UnityUtils.Input;
 using ZenleVia.UnityUtils.Runtime;
@@ -33,7 +35,7 @@ namespace ZenleVia.PlanetFactory.Player
             GameObject particles = Root("ParticleManager", typeof(ParticleManager));
             GameObject bootstrapper = Root("Bootstrapper", typeof(VideoPlayer), typeof(Bootstrapper));
             var video = bootstrapper.GetComponent<VideoPlayer>();
-            video.clip = Addressables.LoadAssetAsync<VideoClip>("Video/Intro").Task.Result;
+            video.clip = new VideoClip { name = "Intro" };
             bootstrapper.GetComponent<Bootstrapper>().Set("introVideoPlayer", video);
 
             foreach (GameObject root in new[] { network, audio, particles })
@@ -51,8 +53,61 @@ namespace ZenleVia.PlanetFactory.Player
         {
             GameObject console = Root("Console", typeof(UniTerminalInputMapSwitcher), typeof(UniTerminalShowcaseCommands));
             GameObject events = Root("EventSystem", typeof(EventSystem));
-            console.SetActive(true);
-            events.SetActive(true);
+            GameObject interaction = Root("InteractionManager", typeof(InteractionManager));
+            GameObject players = Root("PlayerManager", typeof(NetworkObject), typeof(PlayerManager));
+            players.GetComponent<PlayerManager>().Set("playerPrefab", Prefab<NetworkPlayer>("Prefabs/Player"));
+            GameObject planets = Root("PlanetManager", typeof(NetworkObject), typeof(PlanetManager));
+            planets.GetComponent<PlanetManager>()
+                .Set("hubPlanetPrefab", Prefab<NetworkPlanet>("Prefabs/Planet"))
+                .Set("planetPrefab", Prefab<NetworkPlanet>("Prefabs/Planet"));
+            GameObject menus = BuildMenus();
+
+            foreach (GameObject root in new[] { console, events, interaction, planets, players, menus })
+            {
+                root.SetActive(true);
+            }
+        }
+
+        private static T Prefab<T>(string address) where T : Component =>
+            Addressables.LoadAssetAsync<GameObject>(address).Task.Result?.GetComponent<T>();
+
+        /// <summary>The menu stack with the main, host, join and settings menus, each with its serialized references.</summary>
+        private static GameObject BuildMenus()
+        {
+            GameObject menus = Root("Menus", typeof(RectTransform), typeof(Canvas), typeof(MenuStack));
+
+            Transform host = Child(menus.transform, "HostMenu").transform;
+            var hostMenu = host.gameObject.AddComponent<HostMenuUI>()
+                .Set("usernameInputField", Input(host, "UsernameInput", "Enter Username"))
+                .Set("startHostButton", Button(host, "StartHostButton", "Start Host"))
+                .Set("backButton", Button(host, "BackButton", "Back"));
+
+            Transform join = Child(menus.transform, "JoinMenu").transform;
+            var joinMenu = join.gameObject.AddComponent<JoinMenuUI>()
+                .Set("usernameInputField", Input(join, "UsernameInput", "Enter Username"))
+                .Set("ipInputField", Input(join, "IpInput", ""))
+                .Set("portInputField", Input(join, "PortInput", ""))
+                .Set("joinGameButton", Button(join, "JoinGameButton", "Join Game"))
+                .Set("backButton", Button(join, "BackButton", "Back"));
+
+            Transform settings = Child(menus.transform, "SettingsMenu").transform;
+            var settingsMenu = settings.gameObject.AddComponent<SettingsMenuUI>()
+                .Set("fullscreenToggle", Child(settings, "FullscreenToggle", typeof(Toggle)).GetComponent<Toggle>())
+                .Set("resolutionDropdown", Child(settings, "ResolutionDropdown", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>())
+                .Set("qualityDropdown", Child(settings, "QualityDropdown", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>())
+                .Set("backButton", Button(settings, "BackButton", "Back"));
+
+            Transform main = Child(menus.transform, "MainMenu").transform;
+            main.gameObject.AddComponent<MainMenuUI>()
+                .Set("hostButton", Button(main, "HostButton", "Host"))
+                .Set("joinButton", Button(main, "JoinButton", "Join"))
+                .Set("settingsButton", Button(main, "SettingsButton", "Settings"))
+                .Set("creditsButton", Button(main, "CreditsButton", "Credits"))
+                .Set("quitButton", Button(main, "QuitButton", "Quit"))
+                .Set("hostMenuUI", hostMenu)
+                .Set("joinMenuUI", joinMenu)
+                .Set("settingsMenuUI", settingsMenu);
+            return menus;
         }
     }
 }

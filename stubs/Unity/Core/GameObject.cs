@@ -145,11 +145,11 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : default;
         }
 
-        /// <summary>Components on this object and its descendants (inactive GameObjects only with includeInactive).</summary>
+        /// <summary>Components on this object and its descendants (inactive descendants only with includeInactive).</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            if (includeInactive || activeInHierarchy) Collect(list, includeInactive, false);
+            Collect(list, includeInactive, false);
             return list.ToArray();
         }
 

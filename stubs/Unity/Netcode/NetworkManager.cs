@@ -138,7 +138,7 @@ namespace Unity.Netcode
         /// <summary>Despawns every spawned object (scene objects stay, others are destroyed), closes connections and clears the flags.</summary>
         public void Shutdown(bool discardMessageQueue = false)
         {
-            foreach (var o in SpawnManager.SpawnedObjects.Values.ToList())
+            foreach (var o in SpawnManager.SpawnedObjects.Values.Reverse().ToList())
                 o.Despawn(!o.IsSceneObject);
             if (transport != null)
                 transport.Stop();

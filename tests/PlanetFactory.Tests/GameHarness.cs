@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using ZenleVia.PlanetFactory.Player;
+
+namespace ZenleVia.PlanetFactory.Tests
+{
+    /// <summary>
+    /// Starts the game through the player's own scenes on a hand-stepped frame loop.
+    /// </summary>
+    public static class GameHarness
+    {
+        public const float Frame = 1f / 60f;
+
+        /// <summary>Fresh engine state and data folder, then scene 0, stepped until scene 2 is loaded.</summary>
+        public static void Boot()
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("PLANETFACTORY_DATA", Path.Combine(Path.GetTempPath(), "planetfactory-tests", Guid.NewGuid().ToString("N")));
+            Scenes.Register();
+            SceneManager.LoadScene(0);
+            StepUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 10f);
+        }
+
+        public static void Step(float seconds)
+        {
+            for (float t = 0; t < seconds; t += Frame) EngineLoop.Step(Frame);
+        }
+
+        public static void StepUntil(Func<bool> done, float maxSeconds)
+        {
+            for (float t = 0; t < maxSeconds && !done(); t += Frame) EngineLoop.Step(Frame);
+            if (!done()) throw new TimeoutException($"Not reached within {maxSeconds} s of game time.");
+        }
+
+        /// <summary>Runs the action and returns what it wrote to standard output.</summary>
+        public static string Output(System.Action action)
+        {
+            TextWriter original = Console.Out;
+            var writer = new StringWriter();
+            Console.SetOut(writer);
+            try { action(); }
+            finally { Console.SetOut(original); }
+            return writer.ToString();
+        }
+    }
+}
