@@ -16,7 +16,7 @@ namespace ZenleVia.PlanetFactory.Player
     /// <summary>
     /// The game's scenes, built in code the way the editor's scene files would hold them.
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>Registers the builders of scene 0 (Bootstrapper) and scene 2 (Game) with the SceneManager.</summary>
         public static void Register()

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using ZenleVia.PlanetFactory.Databases;
+using ZenleVia.UnityUtils.Input;
 using ZenleVia.Util.UniTerminal;
 
 namespace ZenleVia.PlanetFactory.Tests
@@ -57,6 +58,17 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Contains("THIS COMMAND IS INVALID", thrown);
             Assert.Contains("nosuchcommand", GameHarness.Output(() => UniTerminal.Execute("nosuchcommand")));
             GameHarness.Step(0.1f);
+        }
+
+        [Fact]
+        public void TheOpenConsoleTakesInputThroughTheUiMap()
+        {
+            GameHarness.Boot();
+
+            UniTerminal.Open();
+            Assert.Equal("UI", InputManager.Instance.CurrentActionMap.name);
+            UniTerminal.Close();
+            Assert.Equal("Gameplay", InputManager.Instance.CurrentActionMap.name);
         }
     }
 }

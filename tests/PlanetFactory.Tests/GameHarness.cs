@@ -23,6 +23,25 @@ namespace ZenleVia.PlanetFactory.Tests
             StepUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 10f);
         }
 
+        /// <summary>Runs standard-input commands through the player's own command handler, a frame each.</summary>
+        public static void Run(params string[] lines)
+        {
+            var commands = new Commands();
+            foreach (string line in lines)
+            {
+                commands.Run(line);
+                EngineLoop.Step(Frame);
+            }
+        }
+
+        /// <summary>Boots, then hosts from the menus as the given user, and lets the planets generate.</summary>
+        public static void Host(string username)
+        {
+            Boot();
+            Run("click Host", $"type UsernameInput {username}", "click Start Host");
+            Step(1f);
+        }
+
         public static void Step(float seconds)
         {
             for (float t = 0; t < seconds; t += Frame) EngineLoop.Step(Frame);
