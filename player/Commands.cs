@@ -140,37 +140,69 @@ namespace ZenleVia.PlanetFactory.Player
             else Console.WriteLine($"No active dropdown or toggle '{name}'.");
         }
 
-        /// <summary>What is on screen: active texts, buttons, input fields, dropdowns, toggles, and what the pointer is over.</summary>
+        /// <summary>
+        /// What is on screen: active texts, buttons, input fields, dropdowns, toggles (each with its rectangle's
+        /// centre and size in pixels), the camera, the planets in view, and what the pointer is over (UI first, then the world).
+        /// </summary>
         public static string Screen()
         {
             var sb = new StringBuilder("--- screen ---\n");
             foreach (TMP_Text text in Active<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.GetComponentInParent<Selectable>() == null))
             {
-                sb.AppendLine($"text  {text.gameObject.name}: {text.text}");
+                sb.AppendLine($"text  {text.gameObject.name}: {text.text}{At(text)}");
             }
             foreach (Button button in Active<Button>())
             {
-                sb.AppendLine($"button '{Label(button)}'{(button.interactable ? "" : " (can't be clicked)")}");
+                string name = Label(button) == button.gameObject.name ? "" : $" ({button.gameObject.name})";
+                sb.AppendLine($"button '{Label(button)}'{name}{(button.interactable ? "" : " (can't be clicked)")}{At(button)}");
             }
             foreach (TMP_InputField field in Active<TMP_InputField>())
             {
-                sb.AppendLine($"input {field.gameObject.name}: \"{field.text}\"{(field.interactable ? "" : " (disabled)")}");
+                sb.AppendLine($"input {field.gameObject.name}: \"{field.text}\"{(field.interactable ? "" : " (disabled)")}{At(field)}");
             }
             foreach (TMP_Dropdown dropdown in Active<TMP_Dropdown>())
             {
                 string options = string.Join(", ", dropdown.options.Select((o, i) => i == dropdown.value ? $"[{i}: {o.text}]" : $"{i}: {o.text}"));
-                sb.AppendLine($"dropdown {dropdown.gameObject.name}: {options}");
+                sb.AppendLine($"dropdown {dropdown.gameObject.name}: {options}{At(dropdown)}");
             }
             foreach (Toggle toggle in Active<Toggle>())
             {
-                sb.AppendLine($"toggle {toggle.gameObject.name}: {(toggle.isOn ? "on" : "off")}");
+                sb.AppendLine($"toggle {toggle.gameObject.name}: {(toggle.isOn ? "on" : "off")}{At(toggle)}");
             }
+            Camera cam = Camera.main;
+            if (cam != null)
+            {
+                Vector3 c = cam.transform.position, f = cam.transform.forward;
+                string mode = CameraManager.Instance != null ? $"{CameraManager.Instance.CurrentAction?.GetType().Name} " : "";
+                sb.AppendLine($"camera {mode}at ({c.x:0.0}, {c.y:0.0}, {c.z:0.0}) looking ({f.x:0.00}, {f.y:0.00}, {f.z:0.00})");
+            }
+            foreach (NetworkPlanet planet in cam == null ? Enumerable.Empty<NetworkPlanet>() : Active<NetworkPlanet>())
+            {
+                Vector3 p = cam.WorldToScreenPoint(planet.transform.position);
+                if (p.z > 0f && p.x >= 0f && p.x <= UnityEngine.Screen.width && p.y >= 0f && p.y <= UnityEngine.Screen.height)
+                {
+                    sb.AppendLine($"planet {planet.name} at ({p.x:0}, {p.y:0}), {p.z:0.0} away");
+                }
+            }
+            sb.AppendLine($"display {UnityEngine.Screen.width} x {UnityEngine.Screen.height}, fullscreen {(UnityEngine.Screen.fullScreen ? "on" : "off")}, quality {QualitySettings.names[QualitySettings.GetQualityLevel()]}");
             Vector2 pointer = Mouse.current.position.ReadValue();
             var hits = new List<RaycastResult>();
             EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = pointer }, hits);
-            string over = hits.Count > 0 ? hits[0].gameObject.name : "nothing";
+            string over = hits.Count > 0 ? string.Join(" < ", hits.Select(h => h.gameObject.name)) : "nothing";
+            if (hits.Count == 0 && cam != null && Physics.Raycast(cam.ScreenPointToRay(pointer), out RaycastHit hit))
+            {
+                var sphere = hit.collider.GetComponentInParent<HexSphere.HexSphere>();
+                over = sphere == null ? hit.collider.gameObject.name : $"{sphere.name}, tile {sphere.GetClosestTile(hit.point)?.Data.ID}";
+            }
             sb.Append($"pointer ({pointer.x:0}, {pointer.y:0}) over {over}");
             return sb.ToString();
+        }
+
+        private static string At(Component c)
+        {
+            if (!(c.transform is RectTransform rt)) return "";
+            Rect r = UILayout.GetScreenRect(rt);
+            return $" at ({r.center.x:0}, {r.center.y:0}) {r.width:0}x{r.height:0}";
         }
     }
 }

@@ -60,9 +60,17 @@ namespace ZenleVia.PlanetFactory.Player
             planets.GetComponent<PlanetManager>()
                 .Set("hubPlanetPrefab", Prefab<NetworkPlanet>("Prefabs/Planet"))
                 .Set("planetPrefab", Prefab<NetworkPlanet>("Prefabs/Planet"));
+            GameObject deliveries = Root("StructureDeliveryManager", typeof(NetworkObject), typeof(StructureDeliveryManager));
+            deliveries.GetComponent<StructureDeliveryManager>().Set("hologramMaterial", new Material { name = "Hologram" });
+            GameObject weapons = Root("WeaponManager", typeof(NetworkObject), typeof(WeaponManager));
+            BuildResourceBar();
+            GameObject camera = BuildCamera();
+            GameObject sun = BuildSun();
+            GameObject hud = BuildHud();
             GameObject menus = BuildMenus();
+            LayOutMenus(menus);
 
-            foreach (GameObject root in new[] { console, events, interaction, planets, players, menus })
+            foreach (GameObject root in new[] { console, events, interaction, planets, players, deliveries, weapons, camera, sun, hud, menus })
             {
                 root.SetActive(true);
             }

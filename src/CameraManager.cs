@@ -125,7 +125,7 @@ namespace ZenleVia.PlanetFactory
             if (!stateCache.TryGetValue(type, out var state))
             {
                 // We assume all CameraModes take (CameraManager manager) in their constructor
-                state = (CameraMode)Activator.CreateInstance(type, this);
+                state = (CameraMode)Activator.CreateInstance(type, new object[] { this });
                 stateCache.Add(type, state);
             }
 

@@ -2,13 +2,14 @@ using System;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using ZenleVia.UnityUtils.Input;
 
 namespace ZenleVia.PlanetFactory
 {
     /// <summary>
     /// Scene singleton for what the pointer is over. Each frame it raycasts from the main camera
     /// through the pointer against the planets' chunk colliders, raises hover events when the planet
-    /// under the pointer changes, and selects the hovered planet on a left click.
+    /// under the pointer changes, and selects the hovered planet when Action_Primary is pressed on it.
     /// </summary>
     [DefaultExecutionOrder(-100)]
     public class InteractionManager : MonoBehaviour
@@ -44,9 +45,28 @@ namespace ZenleVia.PlanetFactory
             Instance = this;
         }
 
+        private void OnEnable()
+        {
+            if (InputManager.Instance != null)
+                InputManager.Instance.RegisterActionCallback("Action_Primary", OnPrimaryPressed, InputActionPhase.Started);
+        }
+
+        private void OnDisable()
+        {
+            if (InputManager.Instance != null)
+                InputManager.Instance.UnregisterActionCallback("Action_Primary", OnPrimaryPressed, InputActionPhase.Started);
+        }
+
         private void OnDestroy()
         {
             if (Instance == this) Instance = null;
+        }
+
+        /// <summary>A press on a hovered planet other than the selected one selects it.</summary>
+        private void OnPrimaryPressed(InputAction.CallbackContext ctx)
+        {
+            if (hoveredPlanet != null && hoveredPlanet != selectedPlanet)
+                SelectedPlanet = hoveredPlanet;
         }
 
         private void Update()
@@ -59,9 +79,6 @@ namespace ZenleVia.PlanetFactory
                 if (previous != null) OnPlanetUnhovered?.Invoke(previous);
                 if (planet != null) OnPlanetHovered?.Invoke(planet);
             }
-
-            if (planet != null && Mouse.current.leftButton.wasPressedThisFrame)
-                SelectedPlanet = planet;
         }
 
         /// <summary>

@@ -106,8 +106,8 @@ namespace ZenleVia.PlanetFactory
             int idx = neighborCount > 0 ? ctx.FacingNeighborIndex % neighborCount : 0;
             RotateToNeighbor(idx);
 
-            OriginTile.AddContent(this);
             OnPlaced(ctx);
+            OriginTile.AddContent(this);
 
             // This dereferences ctx.Tile.Planet without the null check made above.
             SetParentClientRpc(ctx.Tile.Data.ID, ctx.Tile.Planet.NetworkObjectId, transform.localPosition, transform.localRotation, scale);
@@ -122,6 +122,7 @@ namespace ZenleVia.PlanetFactory
         [Rpc(SendTo.NotServer)]
         private void SetParentClientRpc(int tileID, ulong ownerID, Vector3 localPosition, Quaternion localRotation, float scale)
         {
+            if (IsServer) return;
             StartCoroutine(WaitAndSetParent(tileID, ownerID, localPosition, localRotation, scale));
         }
 

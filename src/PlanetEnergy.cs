@@ -6,15 +6,11 @@ using UnityEngine;
 namespace ZenleVia.PlanetFactory
 {
     /// <summary>
-    /// A planet's energy balance. The server sums the registered providers (plus the planet's own base
-    /// supply) against the consumers' demand each frame, hands every consumer the satisfaction ratio
-    /// and replicates both figures.
+    /// A planet's energy balance. The server sums the registered providers against the consumers'
+    /// demand each frame, hands every consumer the satisfaction ratio and replicates both figures.
     /// </summary>
     public class PlanetEnergy : NetworkBehaviour, IPlanetComponent
     {
-        [Tooltip("Energy per second the planet supplies without any generator.")]
-        [SerializeField] private float baseEnergyPerSecond = 2f;
-
         private readonly NetworkVariable<float> netEnergyPerSecond = new(writePerm: NetworkVariableWritePermission.Server);
         private readonly NetworkVariable<float> netSatisfactionRatio = new(1f, writePerm: NetworkVariableWritePermission.Server);
 
@@ -64,7 +60,7 @@ namespace ZenleVia.PlanetFactory
         {
             if (!IsSpawned || !IsServer) return;
 
-            float production = baseEnergyPerSecond;
+            float production = 0f;
             foreach (IEnergyProvider provider in providers)
                 production += provider.EnergyProductionPerSecond;
 

@@ -223,9 +223,9 @@ namespace ZenleVia.PlanetFactory
             exitModeAction = player.ActionStack.PopAction;
 
             player.ActionStack.OnActionBegun += HandleActionBegun;
-            InputManager.Instance.RegisterActionCallback("Cancel", OnCancelPressed, InputActionPhase.Performed);
 
             InitializeDefaultToolbar();
+            InputManager.Instance.RegisterActionCallback("Cancel", OnCancelPressed, InputActionPhase.Performed);
         }
         private void OnCancelPressed(InputAction.CallbackContext context)
         {

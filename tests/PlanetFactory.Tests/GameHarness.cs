@@ -13,11 +13,11 @@ namespace ZenleVia.PlanetFactory.Tests
     {
         public const float Frame = 1f / 60f;
 
-        /// <summary>Fresh engine state and data folder, then scene 0, stepped until scene 2 is loaded.</summary>
-        public static void Boot()
+        /// <summary>Fresh engine state and data folder (kept with <paramref name="keepData"/>, as at a player's next start), then scene 0, stepped until scene 2 is loaded.</summary>
+        public static void Boot(bool keepData = false)
         {
             EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("PLANETFACTORY_DATA", Path.Combine(Path.GetTempPath(), "planetfactory-tests", Guid.NewGuid().ToString("N")));
+            if (!keepData) Environment.SetEnvironmentVariable("PLANETFACTORY_DATA", Path.Combine(Path.GetTempPath(), "planetfactory-tests", Guid.NewGuid().ToString("N")));
             Scenes.Register();
             SceneManager.LoadScene(0);
             StepUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 10f);
@@ -38,6 +38,8 @@ namespace ZenleVia.PlanetFactory.Tests
         public static void Host(string username)
         {
             Boot();
+            // Port 0: the transport picks a free loopback port, so a game running on 7777 does not get in the way.
+            Unity.Netcode.NetworkManager.Singleton.GetComponent<Unity.Netcode.Transports.UTP.UnityTransport>().ConnectionData.Port = 0;
             Run("click Host", $"type UsernameInput {username}", "click Start Host");
             Step(1f);
         }

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    /// <summary>Application state: always playing; Quit only raises a flag that EngineLoop.Run honours.</summary>
+    /// <summary>Application state: always playing; Quit saves PlayerPrefs and raises a flag that EngineLoop.Run honours.</summary>
     public static class Application
     {
         public static bool isPlaying => true;
@@ -23,6 +23,7 @@ namespace UnityEngine
         public static void Quit()
         {
             IsQuitRequested = true;
+            PlayerPrefs.Save();
             quitting?.Invoke();
         }
     }

@@ -149,6 +149,8 @@ namespace UnityEngine
             Time.Reset();
             Application.IsQuitRequested = false;
             PlayerPrefs.Unload();
+            Screen.Reset();
+            QualitySettings.Reset();
         }
 
         private static void Raise(Action handlers)

@@ -152,17 +152,12 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
-        /// <summary>Local rectangle around the pivot; stretched anchors take a share of the parent's size.</summary>
+        /// <summary>Local rectangle around the pivot, the size of its screen rectangle (a root covers the screen; see UI.UILayout).</summary>
         public Rect rect
         {
             get
             {
-                Vector2 size = sizeDelta;
-                if (m_Parent is RectTransform p)
-                {
-                    Vector2 ps = p.rect.size;
-                    size = new Vector2(ps.x * (anchorMax.x - anchorMin.x) + size.x, ps.y * (anchorMax.y - anchorMin.y) + size.y);
-                }
+                Vector2 size = UI.UILayout.GetScreenRect(this).size;
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }

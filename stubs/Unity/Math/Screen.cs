@@ -36,6 +36,9 @@ namespace UnityEngine
             Screen.height = height;
             fullScreen = fullscreen;
         }
+
+        /// <summary>Back to 1920x1080 fullscreen (EngineLoop.Reset).</summary>
+        internal static void Reset() => SetResolution(1920, 1080, true);
     }
 
     /// <summary>Quality levels Low, Medium, High, Ultra (default High).</summary>
@@ -51,6 +54,8 @@ namespace UnityEngine
         {
             level = Mathf.Clamp(index, 0, 3);
         }
+
+        internal static void Reset() => level = 2;
     }
 
     public enum CursorLockMode

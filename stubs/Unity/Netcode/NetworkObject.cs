@@ -42,6 +42,14 @@ namespace Unity.Netcode
                 Debug.LogError("Object is not spawned!");
                 return;
             }
+            // Spawned network objects below this one go first, while this one is still whole.
+            if (destroy)
+            {
+                foreach (NetworkObject child in GetComponentsInChildren<NetworkObject>(true))
+                {
+                    if (child != this && child.IsSpawned) child.Despawn(false);
+                }
+            }
             IsSpawned = false;
             foreach (var b in behaviours)
                 Invoke(b.OnNetworkDespawn);

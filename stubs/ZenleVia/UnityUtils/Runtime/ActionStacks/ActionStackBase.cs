@@ -13,6 +13,7 @@ namespace ZenleVia.UnityUtils.Runtime.ActionStacks
     public abstract class ActionStackBase<TAction> : MonoBehaviour where TAction : IAction
     {
         private readonly Stack<TAction> actions = new Stack<TAction>();
+        private readonly HashSet<TAction> initialized = new HashSet<TAction>();
 
         /// <summary>Raised when an action becomes the top: when pushed, and when uncovered by a pop.</summary>
         public event System.Action<IAction> OnActionBegun;
@@ -29,7 +30,7 @@ namespace ZenleVia.UnityUtils.Runtime.ActionStacks
         public TAction CurrentActionTyped => CurrentAction;
 
         /// <summary>
-        /// Interrupts the current top, then pushes the action; OnInitialize runs only if reinitializeAction.
+        /// Interrupts the current top, then pushes the action; OnInitialize runs on its first push, and again only if reinitializeAction.
         /// </summary>
         public virtual void PushAction(TAction action, bool reinitializeAction = true)
         {
@@ -40,7 +41,7 @@ namespace ZenleVia.UnityUtils.Runtime.ActionStacks
                 OnActionInterrupted?.Invoke(top);
             }
             actions.Push(action);
-            if (reinitializeAction) action.OnInitialize();
+            if (initialized.Add(action) || reinitializeAction) action.OnInitialize();
             action.OnBegin();
             OnActionBegun?.Invoke(action);
         }

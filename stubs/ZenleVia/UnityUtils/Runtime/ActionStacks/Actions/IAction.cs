@@ -2,7 +2,7 @@
 namespace ZenleVia.UnityUtils.Runtime.ActionStacks.Actions
 {
     /// <summary>
-    /// A state on an action stack. The stack calls OnInitialize once when pushed (unless told not to), OnBegin each
+    /// A state on an action stack. The stack calls OnInitialize when first pushed (and on a push told to reinitialize), OnBegin each
     /// time it becomes the top, OnUpdate/OnLateUpdate every frame while on top, OnInterrupt when another action is
     /// pushed over it and OnFinish when it is popped. The stack pops it once IsDone is true.
     /// </summary>
