@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using ZenleVia.Util.UniTerminal;
 
 namespace ZenleVia.PlanetFactory.Player
@@ -30,7 +31,7 @@ namespace ZenleVia.PlanetFactory.Player
                 if (Time.frameCount <= busyFrame || Time.time < busyUntil) return false;
                 if (heldControl != null)
                 {
-                    InputSystem.SetControl(heldControl, 0f);
+                    foreach (string control in heldControl.Split('+')) InputSystem.SetControl(control, 0f);
                     heldControl = null;
                     busyFrame = Time.frameCount;
                     return false;
@@ -50,7 +51,7 @@ namespace ZenleVia.PlanetFactory.Player
                 {
                     case "key":
                         heldControl = parts[1];
-                        InputSystem.SetControl(heldControl, 1f);
+                        foreach (string control in heldControl.Split('+')) InputSystem.SetControl(control, 1f);
                         busyUntil = parts.Length > 2 ? Time.time + Number(parts[2]) : 0f;
                         break;
                     case "mouse":
@@ -109,7 +110,7 @@ namespace ZenleVia.PlanetFactory.Player
 
         private static void Click(string name)
         {
-            Button button = Active<Button>().FirstOrDefault(b => Label(b) == name || b.gameObject.name == name);
+            Button button = Active<Button>().FirstOrDefault(b => Label(b) == name || b.gameObject.name == name || b.gameObject.name.EndsWith("_" + name));
             if (button == null)
             {
                 Console.WriteLine($"No active button '{name}'.");
@@ -192,11 +193,24 @@ namespace ZenleVia.PlanetFactory.Player
             if (hits.Count == 0 && cam != null && Physics.Raycast(cam.ScreenPointToRay(pointer), out RaycastHit hit))
             {
                 var sphere = hit.collider.GetComponentInParent<HexSphere.HexSphere>();
-                over = sphere == null ? hit.collider.gameObject.name : $"{sphere.name}, tile {sphere.GetClosestTile(hit.point)?.Data.ID}";
+                over = sphere == null ? hit.collider.gameObject.name : $"{sphere.name}, tile {Describe(sphere.GetClosestTile(hit.point))}";
+                BuildMode build = Active<BuildMode>().FirstOrDefault(b => b.IsOwner);
+                if (sphere != null && build != null)
+                {
+                    over += $"; ghost {build.CurrentStructureData?.DisplayName} {(build.IsValidPlacement ? "valid" : "invalid")}";
+                    foreach (MeshRenderer port in Active<MeshRenderer>().Where(r => r.name.Contains("DebugSphere_")).OrderBy(r => r.name))
+                    {
+                        over += $", {(port.name.StartsWith("Input") ? "in" : "out")} tile {sphere.GetClosestTile(port.transform.position)?.Data.ID}";
+                    }
+                }
             }
             sb.Append($"pointer ({pointer.x:0}, {pointer.y:0}) over {over}");
             return sb.ToString();
         }
+
+        /// <summary>The tile's id and what stands on it.</summary>
+        private static string Describe(HexTile tile) => tile == null ? "" : tile.Data.ID + (tile.HasContent
+            ? " holding " + string.Join(", ", tile.AllContents.Distinct().Select(c => c is Component k ? k.name : c.GetType().Name)) : "");
 
         private static string At(Component c)
         {

@@ -32,11 +32,11 @@ namespace ZenleVia.PlanetFactory.Player
 
         /// <summary>
         /// The HUD canvas (its images and texts let the pointer through to the world): the toolbar along the bottom (buttons from the left) with its default bindings, the planet highlight,
-        /// and the tooltip panel with the controller that shows it for the hovered button.
+        /// and the tooltip panels with their controllers: one for the hovered button, one for the structure chosen in build mode.
         /// </summary>
         private static GameObject BuildHud()
         {
-            GameObject hud = Root("HUD", typeof(RectTransform), typeof(Canvas), typeof(HoverTooltipController));
+            GameObject hud = Root("HUD", typeof(RectTransform), typeof(Canvas), typeof(HoverTooltipController), typeof(BuildModeTooltipController));
 
             GameObject toolbar = Child(hud.transform, "Toolbar", typeof(HorizontalLayoutGroup), typeof(ToolbarUI));
             Place(toolbar, Vector2.zero, new Vector2(1f, 0f), new Vector2(-40f, 100f), new Vector2(0f, 20f));
@@ -64,18 +64,25 @@ namespace ZenleVia.PlanetFactory.Player
                 .Set("planetNameText", planetName)
                 .Set("planetInfoText", planetInfo);
 
-            GameObject tooltip = Child(hud.transform, "Tooltip", typeof(TooltipInfoUI));
+            // The build-mode panel comes first, so the hovered button's tooltip is drawn over it.
+            hud.GetComponent<BuildModeTooltipController>().Set("tooltipUI", Tooltip(hud, "BuildTooltip"));
+            hud.GetComponent<HoverTooltipController>().Set("tooltipUI", Tooltip(hud, "Tooltip"));
+            return hud;
+        }
+
+        /// <summary>A tooltip panel that follows the pointer: texts NameTitle and NameDescription.</summary>
+        private static TooltipInfoUI Tooltip(GameObject hud, string name)
+        {
+            GameObject tooltip = Child(hud.transform, name, typeof(TooltipInfoUI));
             Place(tooltip, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-            GameObject panel = Child(tooltip.transform, "TooltipPanel", typeof(Image));
+            GameObject panel = Child(tooltip.transform, name + "Panel", typeof(Image));
             ((RectTransform)panel.transform).pivot = new Vector2(0f, 1f);
             Place(panel, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(360f, 160f), Vector2.zero);
             panel.GetComponent<Image>().raycastTarget = false;
-            tooltip.GetComponent<TooltipInfoUI>()
-                .Set("titleText", HudText(panel, "TooltipTitle", new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(340f, 40f)))
-                .Set("descriptionText", HudText(panel, "TooltipDescription", new Vector2(0.5f, 0f), new Vector2(0.5f, 0f), new Vector2(340f, 110f)))
+            return tooltip.GetComponent<TooltipInfoUI>()
+                .Set("titleText", HudText(panel, name + "Title", new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(340f, 40f)))
+                .Set("descriptionText", HudText(panel, name + "Description", new Vector2(0.5f, 0f), new Vector2(0.5f, 0f), new Vector2(340f, 110f)))
                 .Set("panelRect", panel.transform);
-            hud.GetComponent<HoverTooltipController>().Set("tooltipUI", tooltip.GetComponent<TooltipInfoUI>());
-            return hud;
         }
 
         /// <summary>Stacks each menu's controls in a column at the top left, below the resource bar, clear of the toolbar.</summary>

@@ -40,16 +40,22 @@ namespace ZenleVia.PlanetFactory
             HexTile tile = targetPlanetSphere?.GetTile(tileId);
             if (tile == null) return;
 
+            TileContentData data = structureDatabase.GetStructureByID(id);
             ValidatePlacement(tile, id);
-            if (!netIsValidPlacement.Value) return;
+            if (!netIsValidPlacement.Value)
+            {
+                var (canHold, reason) = data?.Prefab != null ? tile.CanHoldContent(data.Prefab) : (false, "Unknown structure");
+                DLogger.LogDev($"Placement of {data?.DisplayName ?? id.ToString()} on tile {tileId} refused: {(canHold ? "Not enough resources" : reason)}", this, LogCategory);
+                return;
+            }
 
             if (!StructureDeliveryManager.Instance.RequestStructureDelivery(id, tile, rotationIndex, OwnerClientId))
                 return;
 
-            foreach (ItemStack cost in structureDatabase.GetStructureByID(id).PlacementCosts)
+            foreach (ItemStack cost in data.PlacementCosts)
                 player.PlayerResources.RemoveResource(cost.itemID, cost.quantity);
 
-            DLogger.LogDev($"Placed structure {id} on tile {tileId}", this, LogCategory);
+            DLogger.LogDev($"Delivering {data.DisplayName} to tile {tileId}, landing in {data.DeliveryTime} s", this, LogCategory);
         }
 
         /// <summary>
@@ -69,6 +75,7 @@ namespace ZenleVia.PlanetFactory
                 {
                     StructureDeliveryManager.Instance.CancelDelivery(proxy.Args.DeliveryId);
                     RefundResources(data, 1f);
+                    DLogger.LogDev($"Cancelled the delivery of {data.DisplayName} to tile {tileId}", this, LogCategory);
                     return;
                 }
 
@@ -76,6 +83,7 @@ namespace ZenleVia.PlanetFactory
                 {
                     networkContent.NetworkObject.Despawn();
                     RefundResources(data, RemovalRefundRatio);
+                    DLogger.LogDev($"Removed {data.DisplayName} from tile {tileId}", this, LogCategory);
                     return;
                 }
             }

@@ -100,6 +100,7 @@ namespace ZenleVia.PlanetFactory
 			}
 
 			selectedStructurePrefab = prefab;
+			lastRotationIndex = -1; // rebuilds the hovered context (ports) for the new prefab
 			// The previous ghost is destroyed inside MakeGhost before the new one is built.
 			ghost = MakeGhost(selectedStructurePrefab);
 		}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ZenleVia.Logging;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using Unity.Netcode;
@@ -27,15 +28,13 @@ namespace ZenleVia.PlanetFactory
             GameObject pod = CreateVisual(data.DropPodPrefab);
             deliveryVisuals[args.DeliveryId] = pod;
 
-            if (data.PlacementGhostPrefab != null)
-            {
-                GameObject ghost = CreateVisual(data.PlacementGhostPrefab);
-                ghost.transform.SetParent(targetPlanet.transform, false);
-                ghost.transform.SetPositionAndRotation(targetTile.WorldPosition, Quaternion.FromToRotation(Vector3.up, targetTile.Normal));
-                foreach (Renderer r in ghost.GetComponentsInChildren<Renderer>())
-                    r.material = hologramMaterial;
-                constructionGhosts[args.DeliveryId] = ghost;
-            }
+            // Without a ghost prefab of its own, the structure's prefab shows as the ghost.
+            GameObject ghost = CreateVisual(data.PlacementGhostPrefab != null ? data.PlacementGhostPrefab : data.Prefab.gameObject);
+            ghost.transform.SetParent(targetPlanet.transform, false);
+            ghost.transform.SetPositionAndRotation(targetTile.WorldPosition, Quaternion.FromToRotation(Vector3.up, targetTile.Normal));
+            foreach (Renderer r in ghost.GetComponentsInChildren<Renderer>())
+                r.material = hologramMaterial;
+            constructionGhosts[args.DeliveryId] = ghost;
 
             var path = new ProjectilePath(hubPlanet, hubTile, targetPlanet, targetTile)
                 .WithSubdivisions(pathSubdivisions)
@@ -49,6 +48,7 @@ namespace ZenleVia.PlanetFactory
         [Rpc(SendTo.Everyone)]
         private void OnStructureLandedClientRpc(StructureDeliveryArgs args)
         {
+            DLogger.LogDev($"{TileContentDatabase.Instance.GetStructureByID(args.StructureId)?.DisplayName} landed on tile {args.TargetTileId}", this, LogCategory);
             if (deliveryVisuals.Remove(args.DeliveryId, out GameObject pod))
                 Destroy(pod);
 

@@ -86,7 +86,7 @@ namespace ZenleVia.PlanetFactory
 
             //Make sure the target player has a planet loaded
             var targetPlayerObjs = PlayerManager.Instance.GetPlayerObjects(targetPlanet.OwnerClientId);
-            if (targetPlayerObjs == null)
+            if (targetPlayerObjs == null || targetPlayerObjs.Value.planet != targetPlanet)
             {
                 return AttackResult.InvalidTargetPlayer;
             }
@@ -113,7 +113,7 @@ namespace ZenleVia.PlanetFactory
             // Null when no silo holds this weapon, or when tile 0 is missing in bypass mode.
             if (resolvedSourceTile == null)
             {
-                return AttackResult.InvalidTile;
+                return bypassValidation ? AttackResult.InvalidTile : AttackResult.NoRockets;
             }
             int resolvedSourceTileId = resolvedSourceTile.Data.ID;
 

@@ -1,0 +1,125 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ZenleVia.PlanetFactory.HexSphere.Tiles;
+using ZenleVia.PlanetFactory.Player;
+
+namespace ZenleVia.PlanetFactory.Tests
+{
+    /// <summary>
+    /// Build mode on the host's own planet, driven by the player's commands: a new player starts with
+    /// 60 iron plates and 40 wood; a processing factory costs 10 plates and 5 wood and is delivered in 5 s.
+    /// </summary>
+    public class BuildModeTests
+    {
+        private const ushort Drill = 1, ProcessingFactory = 3, IronPlate = 4, Wood = 1;
+
+        private static void Play(params string[] lines)
+        {
+            var commands = new Commands();
+            foreach (string line in lines)
+            {
+                commands.Run(line);
+                do EngineLoop.Step(GameHarness.Frame); while (!commands.Ready);
+            }
+        }
+
+        private static NetworkPlanet Own => PlayerManager.Instance.GetPlayerPlanet(0);
+
+        private static int Quantity(ushort item) =>
+            Object.FindFirstObjectByType<PlayerResources>().Resources.FirstOrDefault(s => (ushort)s.itemID == item).quantity;
+
+        /// <summary>The tile facing the camera most squarely among those that hold nothing (or, with <paramref name="feature"/>, a resource feature).</summary>
+        private static HexTile Facing(bool feature = false) => Own.HexSphere.Tiles
+            .Where(t => feature ? t.GetFirstContentOfType(out ResourceFeature _) : !t.HasContent)
+            .OrderByDescending(t => Vector3.Dot((t.WorldPosition - Own.transform.position).normalized, -Camera.main.transform.forward))
+            .First();
+
+        private static string Aim(HexTile tile)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(tile.WorldPosition);
+            return $"mouse {p.x:0.###} {p.y:0.###}";
+        }
+
+        /// <summary>Hosts, enters build mode, selects the processing factory and points at a free tile.</summary>
+        private static HexTile AimAFactoryAtAFreeTile()
+        {
+            GameHarness.Host("Alice");
+            HexTile tile = Facing();
+            Play("key <Keyboard>/b", "click Processing Factory", Aim(tile));
+            Assert.True(Object.FindFirstObjectByType<BuildMode>().IsValidPlacement);
+            return tile;
+        }
+
+        [Fact]
+        public void AHeldPrimaryActionPlacesTheSelectedStructureAfterDeliveryAndChargesItsCost()
+        {
+            HexTile tile = AimAFactoryAtAFreeTile();
+
+            Play("key <Mouse>/leftButton 0.2", "wait 0.5");
+            Assert.False(tile.HasContent);
+            Assert.Equal(60, Quantity(IronPlate));
+
+            Play("key <Mouse>/leftButton 1");
+            Assert.Equal(50, Quantity(IronPlate));
+            Assert.Equal(35, Quantity(Wood));
+            Assert.True(tile.GetFirstContentOfType(out PendingStructureProxy _));
+
+            Play("wait 5");
+            Assert.True(tile.GetFirstContentOfType(out ProcessingFactory _));
+            Assert.False(tile.GetFirstContentOfType(out PendingStructureProxy _));
+        }
+
+        [Fact]
+        public void AnUnaffordableOrRuleBreakingPlacementChangesNothing()
+        {
+            HexTile free = AimAFactoryAtAFreeTile();
+            HexTile deposit = Facing(feature: true);
+            BuildMode buildMode = Object.FindFirstObjectByType<BuildMode>();
+
+            Play(Aim(deposit), "key <Mouse>/leftButton 1", "click Drill", Aim(free), "key <Mouse>/leftButton 1", "wait 6");
+            Assert.False(buildMode.IsValidPlacement);
+            Assert.False(free.HasContent);
+            Assert.False(deposit.GetFirstContentOfType(out ProcessingFactory _));
+            string log = GameHarness.Output(() => buildMode.Place(Drill, free, 0));
+            Assert.Contains("refused: Required content missing on tile", log);
+
+            Object.FindFirstObjectByType<PlayerResources>().RemoveResource(IronPlate, 55);
+            Play("click Processing Factory", "key <Mouse>/leftButton 1");
+            Assert.False(buildMode.IsValidPlacement);
+            Assert.Contains("refused: Not enough resources", GameHarness.Output(() => buildMode.Place(ProcessingFactory, free, 0)));
+            Play("wait 6");
+            Assert.False(free.HasContent);
+            Assert.Equal(5, Quantity(IronPlate));
+            Assert.Equal(40, Quantity(Wood));
+        }
+
+        [Fact]
+        public void RemovalDespawnsTheStructureAndRefundsHalfItsCostRounded()
+        {
+            HexTile tile = AimAFactoryAtAFreeTile();
+            Play("key <Mouse>/leftButton 1", "wait 5");
+            Assert.True(tile.GetFirstContentOfType(out ProcessingFactory factory));
+
+            Play("key <Mouse>/rightButton 1");
+            Assert.False(tile.HasContent);
+            Assert.True(factory == null);
+            Assert.Equal(55, Quantity(IronPlate));
+            Assert.Equal(37, Quantity(Wood));
+        }
+
+        [Fact]
+        public void ACancelledDeliverySpawnsNothingAndFreesTheTile()
+        {
+            HexTile tile = AimAFactoryAtAFreeTile();
+            Play("key <Mouse>/leftButton 1", "key <Mouse>/rightButton 1");
+            Assert.False(tile.HasContent);
+            Assert.Equal(60, Quantity(IronPlate));
+            Assert.Equal(40, Quantity(Wood));
+
+            Play("wait 5");
+            Assert.Null(Object.FindFirstObjectByType<ProcessingFactory>());
+            Assert.True(Object.FindFirstObjectByType<BuildMode>().IsValidPlacement);
+        }
+    }
+}
