@@ -92,7 +92,7 @@ namespace ZenleVia.PlanetFactory.Tests
                     if (InteractionManager.Instance.GetHoveredTile(planet.HexSphere, out _)) break;
                 }
                 Assert.True(turn < 40, "The planet never came under the pointer.");
-                Play("key <Keyboard>/a 0.2", "wait 0.3");
+                Play("key <Keyboard>/a 0.2", "wait 1");
             }
             Play("key <Mouse>/leftButton", "wait 3");
             Assert.Same(planet, InteractionManager.Instance.SelectedPlanet);

@@ -29,9 +29,9 @@ namespace ZenleVia.PlanetFactory.Tests
         private static int Quantity(ushort item) =>
             Object.FindFirstObjectByType<PlayerResources>().Resources.FirstOrDefault(s => (ushort)s.itemID == item).quantity;
 
-        /// <summary>The tile facing the camera most squarely among those that hold nothing (or, with <paramref name="feature"/>, a resource feature).</summary>
-        private static HexTile Facing(bool feature = false) => Own.HexSphere.Tiles
-            .Where(t => feature ? t.GetFirstContentOfType(out ResourceFeature _) : !t.HasContent)
+        /// <summary>The free tile facing the camera most squarely.</summary>
+        private static HexTile Facing() => Own.HexSphere.Tiles
+            .Where(t => !t.HasContent)
             .OrderByDescending(t => Vector3.Dot((t.WorldPosition - Own.transform.position).normalized, -Camera.main.transform.forward))
             .First();
 
@@ -39,6 +39,23 @@ namespace ZenleVia.PlanetFactory.Tests
         {
             Vector3 p = Camera.main.WorldToScreenPoint(tile.WorldPosition);
             return $"mouse {p.x:0.###} {p.y:0.###}";
+        }
+
+        /// <summary>Points at a resource feature of the own planet, turning the camera until one is in plain view.</summary>
+        private static HexTile AimAtADeposit()
+        {
+            for (int turn = 0; turn < 40; turn++)
+            {
+                foreach (HexTile tile in Own.HexSphere.Tiles.Where(t => t.GetFirstContentOfType(out ResourceFeature _)))
+                {
+                    Vector3 p = Camera.main.WorldToScreenPoint(tile.WorldPosition);
+                    if (p.z <= 0 || p.x < 450 || p.x > 1900 || p.y < 150 || p.y > 1000) continue;
+                    Play(Aim(tile));
+                    if (InteractionManager.Instance.GetHoveredTile(Own.HexSphere, out HexTile hovered) && hovered == tile) return tile;
+                }
+                Play("key <Keyboard>/a 0.2", "wait 1");
+            }
+            throw new Xunit.Sdk.XunitException("No resource feature came into view.");
         }
 
         /// <summary>Hosts, enters build mode, selects the processing factory and points at a free tile.</summary>
@@ -73,11 +90,13 @@ namespace ZenleVia.PlanetFactory.Tests
         [Fact]
         public void AnUnaffordableOrRuleBreakingPlacementChangesNothing()
         {
-            HexTile free = AimAFactoryAtAFreeTile();
-            HexTile deposit = Facing(feature: true);
+            GameHarness.Host("Alice");
+            Play("key <Keyboard>/b", "click Processing Factory");
+            HexTile deposit = AimAtADeposit();
+            HexTile free = Facing();
             BuildMode buildMode = Object.FindFirstObjectByType<BuildMode>();
 
-            Play(Aim(deposit), "key <Mouse>/leftButton 1", "click Drill", Aim(free), "key <Mouse>/leftButton 1", "wait 6");
+            Play("key <Mouse>/leftButton 1", "click Drill", Aim(free), "key <Mouse>/leftButton 1", "wait 6");
             Assert.False(buildMode.IsValidPlacement);
             Assert.False(free.HasContent);
             Assert.False(deposit.GetFirstContentOfType(out ProcessingFactory _));
