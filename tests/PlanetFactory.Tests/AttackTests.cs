@@ -83,21 +83,24 @@ namespace ZenleVia.PlanetFactory.Tests
         /// </summary>
         private static HexTile SelectAndHover(NetworkPlanet planet)
         {
-            for (int turn = 0; ; turn++)
+            for (int turn = 0; InteractionManager.Instance.SelectedPlanet != planet; turn++)
             {
+                Assert.True(turn < 40, "The planet never came under the pointer.");
                 Vector3 p = Camera.main.WorldToScreenPoint(planet.transform.position);
                 if (p.z > 0 && p.x > 0 && p.x < 1920 && p.y > 0 && p.y < 1080)
                 {
                     Play(Aim(planet.transform.position));
-                    if (InteractionManager.Instance.GetHoveredTile(planet.HexSphere, out _)) break;
+                    if (InteractionManager.Instance.GetHoveredTile(planet.HexSphere, out _))
+                    {
+                        Play("key <Mouse>/leftButton", "wait 1");
+                        continue;
+                    }
                 }
-                Assert.True(turn < 40, "The planet never came under the pointer.");
                 Play("key <Keyboard>/a 0.2", "wait 1");
             }
-            Play("key <Mouse>/leftButton", "wait 3");
-            Assert.Same(planet, InteractionManager.Instance.SelectedPlanet);
-            Play("mouse 960 540");
-            Assert.True(InteractionManager.Instance.GetHoveredTile(planet.HexSphere, out HexTile tile));
+            HexTile tile = null;
+            Play("mouse 960 540", "wait 3");
+            GameHarness.StepUntil(() => InteractionManager.Instance.GetHoveredTile(planet.HexSphere, out tile), 10f);
             return tile;
         }
 

@@ -34,10 +34,11 @@ namespace ZenleVia.PlanetFactory.Tests
             }
         }
 
-        /// <summary>Boots, then hosts from the menus as the given user, and lets the planets generate.</summary>
-        public static void Host(string username)
+        /// <summary>Boots, then hosts from the menus as the given user, and lets the planets generate from the given random seed.</summary>
+        public static void Host(string username, int seed = 1)
         {
             Boot();
+            UnityEngine.Random.InitState(seed);
             // Port 0: the transport picks a free loopback port, so a game running on 7777 does not get in the way.
             Unity.Netcode.NetworkManager.Singleton.GetComponent<Unity.Netcode.Transports.UTP.UnityTransport>().ConnectionData.Port = 0;
             Run("click Host", $"type UsernameInput {username}", "click Start Host");

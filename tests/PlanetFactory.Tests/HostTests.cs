@@ -24,8 +24,7 @@ namespace ZenleVia.PlanetFactory.Tests
 
         private static string[] Terrain(int seed)
         {
-            Random.InitState(seed);
-            GameHarness.Host("Alice");
+            GameHarness.Host("Alice", seed);
             return PlayerManager.Instance.GetPlayerPlanet(0).HexSphere.Tiles
                 .OrderBy(t => t.Data.ID)
                 .Select(t => $"{t.Data.ID} {t.Data.Biome.name} {t.Data.Height:0.000}")

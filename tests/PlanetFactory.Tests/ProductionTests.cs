@@ -19,14 +19,10 @@ namespace ZenleVia.PlanetFactory.Tests
         private const ushort Drill = 1, ProcessingFactory = 3, Generator = 5, Conveyor = 6, SpaceElevator = 9;
         private const ushort IronOre = 2, Coal = 3, IronPlate = 4;
 
-        /// <summary>Hosts as Alice on a free port (another copy of the game may hold 7777) and returns her planet.</summary>
+        /// <summary>Hosts as Alice and returns her planet.</summary>
         private static NetworkPlanet HostPlanet()
         {
-            Random.InitState(42);
-            GameHarness.Boot();
-            NetworkManager.Singleton.GetComponent<UnityTransport>().SetConnectionData("127.0.0.1", 0);
-            GameHarness.Run("click Host", "type UsernameInput Alice", "click Start Host");
-            GameHarness.Step(1f);
+            GameHarness.Host("Alice", 42);
             return PlayerManager.Instance.GetPlayerPlanet(0);
         }
 
