@@ -26,21 +26,7 @@ namespace ZenleVia.PlanetFactory.Tests
         private static NetworkPlanet Hub => PlanetManager.Instance.HubPlanet;
 
         /// <summary>Runs commands as the player does and returns what they logged.</summary>
-        private static string Play(params string[] lines) => GameHarness.Output(() =>
-        {
-            var commands = new Commands();
-            foreach (string line in lines)
-            {
-                commands.Run(line);
-                do EngineLoop.Step(GameHarness.Frame); while (!commands.Ready);
-            }
-        });
-
-        private static string Aim(Vector3 world)
-        {
-            Vector3 p = Camera.main.WorldToScreenPoint(world);
-            return $"mouse {p.x:0.###} {p.y:0.###}";
-        }
+        private static string Play(params string[] lines) => GameHarness.Output(() => GameHarness.Run(lines));
 
         /// <summary>Hosts as Alice, joins Bob over loopback, places a silo on Alice's planet holding the given rockets, and enters attack mode with the rocket.</summary>
         private static RocketSilo Start(int rockets)
@@ -89,7 +75,7 @@ namespace ZenleVia.PlanetFactory.Tests
                 Vector3 p = Camera.main.WorldToScreenPoint(planet.transform.position);
                 if (p.z > 0 && p.x > 0 && p.x < 1920 && p.y > 0 && p.y < 1080)
                 {
-                    Play(Aim(planet.transform.position));
+                    Play(GameHarness.Aim(planet.transform.position));
                     if (InteractionManager.Instance.GetHoveredTile(planet.HexSphere, out _))
                     {
                         Play("key <Mouse>/leftButton", "wait 1");

@@ -14,16 +14,6 @@ namespace ZenleVia.PlanetFactory.Tests
     {
         private const ushort Drill = 1, ProcessingFactory = 3, IronPlate = 4, Wood = 1;
 
-        private static void Play(params string[] lines)
-        {
-            var commands = new Commands();
-            foreach (string line in lines)
-            {
-                commands.Run(line);
-                do EngineLoop.Step(GameHarness.Frame); while (!commands.Ready);
-            }
-        }
-
         private static NetworkPlanet Own => PlayerManager.Instance.GetPlayerPlanet(0);
 
         private static int Quantity(ushort item) =>
@@ -35,12 +25,6 @@ namespace ZenleVia.PlanetFactory.Tests
             .OrderByDescending(t => Vector3.Dot((t.WorldPosition - Own.transform.position).normalized, -Camera.main.transform.forward))
             .First();
 
-        private static string Aim(HexTile tile)
-        {
-            Vector3 p = Camera.main.WorldToScreenPoint(tile.WorldPosition);
-            return $"mouse {p.x:0.###} {p.y:0.###}";
-        }
-
         /// <summary>Points at a resource feature of the own planet, turning the camera until one is in plain view.</summary>
         private static HexTile AimAtADeposit()
         {
@@ -50,10 +34,10 @@ namespace ZenleVia.PlanetFactory.Tests
                 {
                     Vector3 p = Camera.main.WorldToScreenPoint(tile.WorldPosition);
                     if (p.z <= 0 || p.x < 450 || p.x > 1900 || p.y < 150 || p.y > 1000) continue;
-                    Play(Aim(tile));
+                    GameHarness.Run(GameHarness.Aim(tile.WorldPosition));
                     if (InteractionManager.Instance.GetHoveredTile(Own.HexSphere, out HexTile hovered) && hovered == tile) return tile;
                 }
-                Play("key <Keyboard>/a 0.2", "wait 1");
+                GameHarness.Run("key <Keyboard>/a 0.2", "wait 1");
             }
             throw new Xunit.Sdk.XunitException("No resource feature came into view.");
         }
@@ -63,7 +47,7 @@ namespace ZenleVia.PlanetFactory.Tests
         {
             GameHarness.Host("Alice");
             HexTile tile = Facing();
-            Play("key <Keyboard>/b", "click Processing Factory", Aim(tile));
+            GameHarness.Run("key <Keyboard>/b", "click Processing Factory", GameHarness.Aim(tile.WorldPosition));
             Assert.True(Object.FindFirstObjectByType<BuildMode>().IsValidPlacement);
             return tile;
         }
@@ -73,16 +57,16 @@ namespace ZenleVia.PlanetFactory.Tests
         {
             HexTile tile = AimAFactoryAtAFreeTile();
 
-            Play("key <Mouse>/leftButton 0.2", "wait 0.5");
+            GameHarness.Run("key <Mouse>/leftButton 0.2", "wait 0.5");
             Assert.False(tile.HasContent);
             Assert.Equal(60, Quantity(IronPlate));
 
-            Play("key <Mouse>/leftButton 1");
+            GameHarness.Run("key <Mouse>/leftButton 1");
             Assert.Equal(50, Quantity(IronPlate));
             Assert.Equal(35, Quantity(Wood));
             Assert.True(tile.GetFirstContentOfType(out PendingStructureProxy _));
 
-            Play("wait 5");
+            GameHarness.Run("wait 5");
             Assert.True(tile.GetFirstContentOfType(out ProcessingFactory _));
             Assert.False(tile.GetFirstContentOfType(out PendingStructureProxy _));
         }
@@ -91,12 +75,12 @@ namespace ZenleVia.PlanetFactory.Tests
         public void AnUnaffordableOrRuleBreakingPlacementChangesNothing()
         {
             GameHarness.Host("Alice");
-            Play("key <Keyboard>/b", "click Processing Factory");
+            GameHarness.Run("key <Keyboard>/b", "click Processing Factory");
             HexTile deposit = AimAtADeposit();
             HexTile free = Facing();
             BuildMode buildMode = Object.FindFirstObjectByType<BuildMode>();
 
-            Play("key <Mouse>/leftButton 1", "click Drill", Aim(free), "key <Mouse>/leftButton 1", "wait 6");
+            GameHarness.Run("key <Mouse>/leftButton 1", "click Drill", GameHarness.Aim(free.WorldPosition), "key <Mouse>/leftButton 1", "wait 6");
             Assert.False(buildMode.IsValidPlacement);
             Assert.False(free.HasContent);
             Assert.False(deposit.GetFirstContentOfType(out ProcessingFactory _));
@@ -104,10 +88,10 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Contains("refused: Required content missing on tile", log);
 
             Object.FindFirstObjectByType<PlayerResources>().RemoveResource(IronPlate, 55);
-            Play("click Processing Factory", "key <Mouse>/leftButton 1");
+            GameHarness.Run("click Processing Factory", "key <Mouse>/leftButton 1");
             Assert.False(buildMode.IsValidPlacement);
             Assert.Contains("refused: Not enough resources", GameHarness.Output(() => buildMode.Place(ProcessingFactory, free, 0)));
-            Play("wait 6");
+            GameHarness.Run("wait 6");
             Assert.False(free.HasContent);
             Assert.Equal(5, Quantity(IronPlate));
             Assert.Equal(40, Quantity(Wood));
@@ -117,10 +101,10 @@ namespace ZenleVia.PlanetFactory.Tests
         public void RemovalDespawnsTheStructureAndRefundsHalfItsCostRounded()
         {
             HexTile tile = AimAFactoryAtAFreeTile();
-            Play("key <Mouse>/leftButton 1", "wait 5");
+            GameHarness.Run("key <Mouse>/leftButton 1", "wait 5");
             Assert.True(tile.GetFirstContentOfType(out ProcessingFactory factory));
 
-            Play("key <Mouse>/rightButton 1");
+            GameHarness.Run("key <Mouse>/rightButton 1");
             Assert.False(tile.HasContent);
             Assert.True(factory == null);
             Assert.Equal(55, Quantity(IronPlate));
@@ -131,12 +115,12 @@ namespace ZenleVia.PlanetFactory.Tests
         public void ACancelledDeliverySpawnsNothingAndFreesTheTile()
         {
             HexTile tile = AimAFactoryAtAFreeTile();
-            Play("key <Mouse>/leftButton 1", "key <Mouse>/rightButton 1");
+            GameHarness.Run("key <Mouse>/leftButton 1", "key <Mouse>/rightButton 1");
             Assert.False(tile.HasContent);
             Assert.Equal(60, Quantity(IronPlate));
             Assert.Equal(40, Quantity(Wood));
 
-            Play("wait 5");
+            GameHarness.Run("wait 5");
             Assert.Null(Object.FindFirstObjectByType<ProcessingFactory>());
             Assert.True(Object.FindFirstObjectByType<BuildMode>().IsValidPlacement);
         }

@@ -23,15 +23,22 @@ namespace ZenleVia.PlanetFactory.Tests
             StepUntil(() => SceneManager.GetActiveScene().buildIndex == 2, 10f);
         }
 
-        /// <summary>Runs standard-input commands through the player's own command handler, a frame each.</summary>
+        /// <summary>Runs standard-input commands as the player does: the next one waits until a held key or a wait is over.</summary>
         public static void Run(params string[] lines)
         {
             var commands = new Commands();
             foreach (string line in lines)
             {
                 commands.Run(line);
-                EngineLoop.Step(Frame);
+                do EngineLoop.Step(Frame); while (!commands.Ready);
             }
+        }
+
+        /// <summary>The `mouse` command that points at a world position.</summary>
+        public static string Aim(Vector3 world)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(world);
+            return $"mouse {p.x:0.###} {p.y:0.###}";
         }
 
         /// <summary>Boots, then hosts from the menus as the given user, and lets the planets generate from the given random seed.</summary>

@@ -9,23 +9,6 @@ namespace ZenleVia.PlanetFactory.Tests
 {
     public class HudTests
     {
-        /// <summary>Runs commands as the player does: the next one waits until a held key or a wait is over.</summary>
-        private static void Play(params string[] lines)
-        {
-            var commands = new Commands();
-            foreach (string line in lines)
-            {
-                commands.Run(line);
-                do EngineLoop.Step(GameHarness.Frame); while (!commands.Ready);
-            }
-        }
-
-        private static string Aim(Vector3 world)
-        {
-            Vector3 p = Camera.main.WorldToScreenPoint(world);
-            return $"mouse {p.x:0.###} {p.y:0.###}";
-        }
-
         private static NetworkPlanet Own => PlayerManager.Instance.GetPlayerPlanet(0);
         private static NetworkPlanet Hub => PlanetManager.Instance.HubPlanet;
         private static Transform CameraTransform => Camera.main.transform;
@@ -39,13 +22,13 @@ namespace ZenleVia.PlanetFactory.Tests
                 (Own.transform.TransformPoint(t.Data.CenterPosition) - Own.transform.position).normalized,
                 -CameraTransform.forward)).First();
 
-            Play(Aim(Own.transform.TransformPoint(facing.Data.CenterPosition)));
+            GameHarness.Run(GameHarness.Aim(Own.transform.TransformPoint(facing.Data.CenterPosition)));
             Assert.True(InteractionManager.Instance.GetHoveredTile(sphere, out HexTile tile));
             Assert.Same(facing, tile);
 
-            Play("mouse 5 1075");
+            GameHarness.Run("mouse 5 1075");
             Assert.False(InteractionManager.Instance.GetHoveredTile(sphere, out _));
-            Play(Aim(Hub.transform.position));
+            GameHarness.Run(GameHarness.Aim(Hub.transform.position));
             Assert.False(InteractionManager.Instance.GetHoveredTile(sphere, out _));
             Assert.True(InteractionManager.Instance.GetHoveredTile(Hub.HexSphere, out _));
         }
@@ -72,16 +55,16 @@ namespace ZenleVia.PlanetFactory.Tests
             int changes = 0;
             InteractionManager.Instance.OnSelectedPlanetChanged += _ => changes++;
 
-            Play("mouse 960 540", "key <Mouse>/leftButton", "mouse 5 1075", "key <Mouse>/leftButton");
+            GameHarness.Run("mouse 960 540", "key <Mouse>/leftButton", "mouse 5 1075", "key <Mouse>/leftButton");
             Assert.Same(Own, InteractionManager.Instance.SelectedPlanet);
             Assert.Equal(0, changes);
 
-            Play(Aim(Hub.transform.position));
+            GameHarness.Run(GameHarness.Aim(Hub.transform.position));
             Assert.Contains("PlanetName: <i>THE FORGE</i>", Commands.Screen());
             Assert.Contains("Tiles: 642 / 642", Commands.Screen());
-            Play("mouse 960 540");
+            GameHarness.Run("mouse 960 540");
             Assert.DoesNotContain("PlanetName", Commands.Screen());
-            Play(Aim(Hub.transform.position), "key <Mouse>/leftButton", "wait 2");
+            GameHarness.Run(GameHarness.Aim(Hub.transform.position), "key <Mouse>/leftButton", "wait 2");
             Assert.Same(Hub, InteractionManager.Instance.SelectedPlanet);
             Assert.Equal(1, changes);
             Assert.DoesNotContain("THE FORGE", Commands.Screen());
@@ -97,7 +80,7 @@ namespace ZenleVia.PlanetFactory.Tests
             int clicks = 0;
             buttons[2].onClick.AddListener(() => clicks++);
 
-            Play("key <Keyboard>/c");
+            GameHarness.Run("key <Keyboard>/c");
             Assert.Equal(1, clicks);
             Assert.IsType<FreeCamMode>(CameraManager.Instance.CurrentAction);
         }
@@ -106,15 +89,15 @@ namespace ZenleVia.PlanetFactory.Tests
         public void TheFreeCameraMovesWithTheMoveKeysAndTogglesBackToTheOrbit()
         {
             GameHarness.Host("Alice");
-            Play("key <Keyboard>/c");
+            GameHarness.Run("key <Keyboard>/c");
             Vector3 start = CameraTransform.position;
 
-            Play("key <Keyboard>/w 0.5", "key <Keyboard>/e 0.5");
+            GameHarness.Run("key <Keyboard>/w 0.5", "key <Keyboard>/e 0.5");
             Vector3 moved = CameraTransform.position - start;
             Assert.True(Vector3.Dot(moved, Vector3.up) > 4f);
             Assert.True(Vector3.Dot(moved, CameraTransform.forward) > 4f);
 
-            Play("key <Keyboard>/c", "wait 2");
+            GameHarness.Run("key <Keyboard>/c", "wait 2");
             Assert.IsType<OrbitCameraMode>(CameraManager.Instance.CurrentAction);
             Assert.True(Vector3.Distance(start, CameraTransform.position) < 0.05f);
         }
@@ -126,15 +109,15 @@ namespace ZenleVia.PlanetFactory.Tests
             Vector3 start = CameraTransform.position;
             float Distance() => Vector3.Distance(CameraTransform.position, Own.transform.position);
 
-            Play("key <Keyboard>/d 1", "wait 1");
+            GameHarness.Run("key <Keyboard>/d 1", "wait 1");
             Assert.True(Vector3.Distance(start, CameraTransform.position) > 3f);
             Assert.Equal(10f, Distance(), 1);
 
-            Play("scroll 1", "wait 1");
+            GameHarness.Run("scroll 1", "wait 1");
             Assert.Equal(8f, Distance(), 0);
-            Play("scroll 100", "wait 1");
+            GameHarness.Run("scroll 100", "wait 1");
             Assert.Equal(CameraManager.Instance.MinDistance, Distance(), 1);
-            Play("scroll -100", "wait 2");
+            GameHarness.Run("scroll -100", "wait 2");
             Assert.Equal(CameraManager.Instance.MaxDistance, Distance(), 1);
         }
 
@@ -142,12 +125,12 @@ namespace ZenleVia.PlanetFactory.Tests
         public void HoveringAToolbarButtonShowsItsTooltipNearThePointer()
         {
             GameHarness.Host("Alice");
-            Play("mouse 290 70");
+            GameHarness.Run("mouse 290 70");
             string screen = Commands.Screen();
             Assert.Contains("over ToolbarButton_Camera Mode", screen);
             Assert.Contains("text  TooltipTitle: Camera Mode at (490, 230)", screen);
 
-            Play("mouse 1000 300");
+            GameHarness.Run("mouse 1000 300");
             Assert.DoesNotContain("TooltipTitle", Commands.Screen());
         }
     }
