@@ -148,9 +148,14 @@ namespace ZenleVia.PlanetFactory.Player
         public static string Screen()
         {
             var sb = new StringBuilder("--- screen ---\n");
+            Camera cam = Camera.main;
             foreach (TMP_Text text in Active<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text) && t.GetComponentInParent<Selectable>() == null))
             {
-                sb.AppendLine($"text  {text.gameObject.name}: {text.text}{At(text)}");
+                // A world text (a structure's status) is named by what carries it and placed by the camera.
+                Vector3 w = cam != null && text is TextMeshPro ? cam.WorldToScreenPoint(text.transform.position) : default;
+                string name = text is TextMeshPro ? $"{text.gameObject.name} of {text.transform.parent?.name}" : text.gameObject.name;
+                string at = text is TextMeshPro ? (w.z > 0f ? $" at ({w.x:0}, {w.y:0})" : " (behind the camera)") : At(text);
+                sb.AppendLine($"text  {name}: {text.text}{at}");
             }
             foreach (Button button in Active<Button>())
             {
@@ -170,7 +175,6 @@ namespace ZenleVia.PlanetFactory.Player
             {
                 sb.AppendLine($"toggle {toggle.gameObject.name}: {(toggle.isOn ? "on" : "off")}{At(toggle)}");
             }
-            Camera cam = Camera.main;
             if (cam != null)
             {
                 Vector3 c = cam.transform.position, f = cam.transform.forward;
