@@ -9,7 +9,8 @@ namespace ZenleVia.PlanetFactory
     /// <summary>
     /// Sits on the NetworkManager object. Starts the host or a client with the local user's
     /// JoinPayload as connection data, and approves incoming connections by recording their payload
-    /// in ApprovedConnectionsCache, where PlayerManager picks it up to spawn the player.
+    /// in ApprovedConnectionsCache, where PlayerManager picks it up to spawn the player. The menus leave the
+    /// screen while the local client is connected, and come back at the main menu once it is disconnected.
     /// </summary>
     public class ClientConnectionHandler : MonoBehaviour
     {
@@ -76,8 +77,12 @@ namespace ZenleVia.PlanetFactory
 
         private void OnClientConnected(ulong clientId)
         {
-            if (!networkManager.IsServer && clientId == networkManager.LocalClientId)
+            if (clientId != networkManager.LocalClientId) return;
+
+            if (!networkManager.IsServer)
                 DLogger.Log($"Connected as client {clientId}", LogCategory);
+            if (MenuStack.Main != null)
+                MenuStack.Main.gameObject.SetActive(false);
         }
 
         private void OnClientDisconnected(ulong clientId)
@@ -86,6 +91,12 @@ namespace ZenleVia.PlanetFactory
 
             string reason = string.IsNullOrEmpty(networkManager.DisconnectReason) ? "the connection was closed or could not be made" : networkManager.DisconnectReason;
             DLogger.LogWarning($"Disconnected: {reason}", LogCategory);
+
+            MenuStack menus = MenuStack.Main;
+            if (menus == null || menus.gameObject.activeSelf) return;
+            while (menus.Actions.Count > 1)
+                menus.PopAction();
+            menus.gameObject.SetActive(true);
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using ZenleVia.PlanetFactory.Player;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 
 namespace ZenleVia.PlanetFactory.Tests
@@ -20,6 +21,9 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Same(objects.planet, PlayerManager.Instance.GetPlayerPlanet(PlayerManager.Instance.GetPlayerInfoByName("Alice").Value.ClientId));
             Assert.Equal(642, objects.planet.HexSphere.Tiles.Count());
             Assert.NotEqual(objects.planet, PlanetManager.Instance.HubPlanet);
+            string screen = Commands.Screen();
+            Assert.DoesNotContain("Start Host", screen);
+            Assert.Contains("button 'B' (ToolbarButton_Build Mode)", screen);
         }
 
         private static string[] Terrain(int seed)

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using ZenleVia.PlanetFactory.Player;
 
 namespace ZenleVia.PlanetFactory.Tests
 {
@@ -17,6 +18,9 @@ namespace ZenleVia.PlanetFactory.Tests
             GameHarness.Boot();
             GameHarness.Run("click Settings", "choose ResolutionDropdown 1", "choose QualityDropdown 0", "choose FullscreenToggle 0");
             Assert.Equal((1600, 900, false, 0), (Screen.width, Screen.height, Screen.fullScreen, QualitySettings.GetQualityLevel()));
+            GameHarness.Run("mouse 220 580");
+            Assert.Contains("button 'Back' (BackButton) at (220, 580)", Commands.Screen());
+            Assert.EndsWith("over Text < BackButton", Commands.Screen());
 
             GameHarness.Boot(keepData: true);
             Assert.Equal((1600, 900, false, 0), (Screen.width, Screen.height, Screen.fullScreen, QualitySettings.GetQualityLevel()));

@@ -22,13 +22,12 @@ namespace Unity.Collections
         private ushort utf8LengthInBytes;
         private FixedBytes62 bytes;
 
-        /// <summary>Copies <paramref name="source"/>; throws ArgumentException when it needs more than 61 UTF-8 bytes.</summary>
+        /// <summary>Copies <paramref name="source"/>, cut on a whole character to at most 61 UTF-8 bytes when it needs more.</summary>
         public FixedString64Bytes(string source)
         {
             source ??= string.Empty;
-            int n = Encoding.UTF8.GetByteCount(source);
-            if (n > UTF8MaxLengthInBytes)
-                throw new ArgumentException($"String of {n} UTF-8 bytes does not fit FixedString64Bytes (max {UTF8MaxLengthInBytes}).");
+            while (Encoding.UTF8.GetByteCount(source) > UTF8MaxLengthInBytes)
+                source = source[..(source.Length - (char.IsLowSurrogate(source[^1]) ? 2 : 1))];
             bytes = default;
             utf8LengthInBytes = (ushort)Encoding.UTF8.GetBytes(source, bytes);
         }

@@ -8,7 +8,7 @@ namespace UnityEngine
         WorldSpace
     }
 
-    /// <summary>Root of a UI tree; a root canvas covers the 1920x1080 screen (see UI.UILayout).</summary>
+    /// <summary>Root of a UI tree; a root canvas covers the screen (see UI.UILayout).</summary>
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {

@@ -6,7 +6,7 @@ namespace UnityEngine.UI
 {
     /// <summary>
     /// Screen rectangles of UI objects and the pointer raycast. A root RectTransform (no RectTransform parent) covers
-    /// the 1920x1080 screen; a child sits in its parent's rectangle by anchors, sizeDelta, pivot and anchoredPosition,
+    /// the screen at its current resolution; a child sits in its parent's rectangle by anchors, sizeDelta, pivot and anchoredPosition,
     /// plus localPosition x/y (the stand-in keeps the two apart), or where its parent's layout group puts it.
     /// Rotation and scale are ignored. Screen origin is bottom left.
     /// </summary>
@@ -16,7 +16,7 @@ namespace UnityEngine.UI
         {
             if (!(rt.parent is RectTransform parent))
             {
-                return new Rect(0f, 0f, 1920f, 1080f);
+                return new Rect(0f, 0f, Screen.width, Screen.height);
             }
             Rect p = GetScreenRect(parent);
             var group = parent.GetComponent<LayoutGroup>();
