@@ -14,7 +14,7 @@ using ZenleVia.Util.UniTerminal;
 namespace ZenleVia.PlanetFactory.Player
 {
     /// <summary>
-    /// Runs the player's standard-input commands (DESIGN.md): devices, UI, waiting, the console and quit.
+    /// Runs the player's standard-input commands (README.md): devices, UI, waiting, the console and quit.
     /// A command that lasts (a held key, a wait) keeps the next one back until it is over.
     /// </summary>
     public class Commands
@@ -53,6 +53,10 @@ namespace ZenleVia.PlanetFactory.Player
                         heldControl = parts[1];
                         foreach (string control in heldControl.Split('+')) InputSystem.SetControl(control, 1f);
                         busyUntil = parts.Length > 2 ? Time.time + Number(parts[2]) : 0f;
+                        break;
+                    case "hold":
+                    case "release":
+                        foreach (string control in parts[1].Split('+')) InputSystem.SetControl(control, parts[0] == "hold" ? 1f : 0f);
                         break;
                     case "mouse":
                         InputSystem.SetPointerPosition(new Vector2(Number(parts[1]), Number(parts[2])));

@@ -34,21 +34,6 @@ namespace ZenleVia.PlanetFactory.Tests
         }
 
         [Fact]
-        public void SettingTheSelectedPlanetRetargetsTheOrbitCamera()
-        {
-            GameHarness.Host("Alice");
-            Assert.Same(Own.transform, CameraManager.Instance.TargetTransform);
-
-            InteractionManager.Instance.SelectedPlanet = Hub;
-            GameHarness.Step(2f);
-
-            Assert.Same(Hub.transform, CameraManager.Instance.TargetTransform);
-            Assert.IsType<OrbitCameraMode>(CameraManager.Instance.CurrentAction);
-            Assert.Equal(10f, Vector3.Distance(CameraTransform.position, Hub.transform.position), 1);
-            Assert.True(Vector3.Dot(CameraTransform.forward, (Hub.transform.position - CameraTransform.position).normalized) > 0.999f);
-        }
-
-        [Fact]
         public void APrimaryPressSelectsAHoveredPlanetOtherThanTheSelectedOne()
         {
             GameHarness.Host("Alice");
@@ -68,6 +53,9 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Same(Hub, InteractionManager.Instance.SelectedPlanet);
             Assert.Equal(1, changes);
             Assert.DoesNotContain("THE FORGE", Commands.Screen());
+            Assert.Same(Hub.transform, CameraManager.Instance.TargetTransform);
+            Assert.Equal(10f, Vector3.Distance(CameraTransform.position, Hub.transform.position), 1);
+            Assert.True(Vector3.Dot(CameraTransform.forward, (Hub.transform.position - CameraTransform.position).normalized) > 0.999f);
         }
 
         [Fact]
@@ -89,8 +77,14 @@ namespace ZenleVia.PlanetFactory.Tests
         public void TheFreeCameraMovesWithTheMoveKeysAndTogglesBackToTheOrbit()
         {
             GameHarness.Host("Alice");
-            GameHarness.Run("key <Keyboard>/c");
-            Vector3 start = CameraTransform.position;
+            GameHarness.Run("key <Keyboard>/c", "mouse 700 300");
+            Vector3 start = CameraTransform.position, look = CameraTransform.forward;
+
+            GameHarness.Run("mouse 900 400");
+            Assert.Equal(look, CameraTransform.forward);
+            GameHarness.Run("hold <Mouse>/rightButton", "mouse 700 400", "wait 0.1", "release <Mouse>/rightButton");
+            Assert.True(Vector3.Angle(look, CameraTransform.forward) > 5f);
+            Assert.Equal(start, CameraTransform.position);
 
             GameHarness.Run("key <Keyboard>/w 0.5", "key <Keyboard>/e 0.5");
             Vector3 moved = CameraTransform.position - start;
@@ -103,11 +97,18 @@ namespace ZenleVia.PlanetFactory.Tests
         }
 
         [Fact]
-        public void TheOrbitTurnsWithMoveAndZoomsBetweenItsLimits()
+        public void TheOrbitTurnsWithMoveRollsWithADragAndZoomsBetweenItsLimits()
         {
             GameHarness.Host("Alice");
             Vector3 start = CameraTransform.position;
             float Distance() => Vector3.Distance(CameraTransform.position, Own.transform.position);
+            Vector2 centre = new Vector2(960f, 540f), hub = Camera.main.WorldToScreenPoint(Hub.transform.position);
+
+            GameHarness.Run("mouse 960 540", "hold <Mouse>/middleButton", "mouse 1060 640", "wait 0.2", "mouse 1160 740", "release <Mouse>/middleButton", "wait 1");
+            Vector2 rolled = Camera.main.WorldToScreenPoint(Hub.transform.position);
+            Assert.True((rolled - hub).magnitude > 50f);
+            Assert.InRange((rolled - centre).magnitude, (hub - centre).magnitude - 5f, (hub - centre).magnitude + 5f);
+            Assert.Equal(10f, Distance(), 1);
 
             GameHarness.Run("key <Keyboard>/d 1", "wait 1");
             Assert.True(Vector3.Distance(start, CameraTransform.position) > 3f);
