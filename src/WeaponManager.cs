@@ -84,7 +84,7 @@ namespace ZenleVia.PlanetFactory
                 return AttackResult.InvalidWeapon;
             }
 
-            //Make sure the target player has a planet loaded
+            //Make sure the target player has a planet loaded, and that it is that player's own planet (the hub is not)
             var targetPlayerObjs = PlayerManager.Instance.GetPlayerObjects(targetPlanet.OwnerClientId);
             if (targetPlayerObjs == null || targetPlayerObjs.Value.planet != targetPlanet)
             {

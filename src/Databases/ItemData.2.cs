@@ -11,25 +11,9 @@ namespace ZenleVia.PlanetFactory.Databases
     /// </summary>
     public partial class ItemData : ITooltipData
     {
-
-
         [Header("Info")]
         [SerializeField] private ItemCategories category;
         public ItemCategories Category => category;
-
-
-
-        #region Formatted Properties
-
-
-
-
-
-        #endregion
-
-
-
-
 
         private List<string> FormatAttributes()
         {

@@ -12,9 +12,5 @@ namespace ZenleVia.PlanetFactory.Databases
     /// </summary>
     public partial class ItemDatabase : Database<ItemDatabase, ItemID, ItemData, ItemDefinition>
     {
-
-
-
-
     }
 }

@@ -16,9 +16,6 @@ namespace ZenleVia.PlanetFactory.Databases
             quantity = 0;
         }
 
-
-        
-
         public override readonly int GetHashCode()
         {
             // Combines the fields as 17, then *31 + id hash, then *31 + quantity hash. For ID 2

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Unity.Netcode;
-using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using Xunit;
 using ZenleVia.PlanetFactory.Databases;
@@ -32,15 +29,7 @@ namespace ZenleVia.PlanetFactory.Tests
         private static RocketSilo Start(int rockets)
         {
             GameHarness.Host("Alice");
-            var joiner = new GameObject("Joiner", typeof(NetworkManager), typeof(UnityTransport), typeof(ClientConnectionHandler));
-            UserCredentials.Username = "Bob";
-            joiner.GetComponent<ClientConnectionHandler>().StartClient("127.0.0.1", NetworkManager.Singleton.GetComponent<UnityTransport>().ConnectionData.Port);
-            var clock = Stopwatch.StartNew();
-            while (Bob == null && clock.Elapsed.TotalSeconds < 10)
-            {
-                EngineLoop.Step(GameHarness.Frame);
-                Thread.Sleep(2);
-            }
+            GameHarness.Join("Bob");
             Assert.NotNull(Bob);
 
             HexTile free = Own.HexSphere.Tiles.First(t => !t.HasContent && t.Neighbors.Count == 6 && t.Neighbors.All(n => !n.HasContent));

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using ZenleVia.PlanetFactory.Databases;
+using ZenleVia.PlanetFactory.Player;
 using ZenleVia.UnityUtils.Input;
 using ZenleVia.Util.UniTerminal;
 
@@ -18,6 +19,23 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.NotEmpty(TileContentDatabase.Instance.AllData);
             Assert.NotEmpty(RecipeDatabase.Instance.AllData);
             Assert.NotNull(Object.FindFirstObjectByType<MenuStack>());
+        }
+
+        [Fact]
+        public void TheMainMenuOpensTheHostJoinAndSettingsMenusAndBackReturnsToIt()
+        {
+            GameHarness.Boot();
+            Assert.Contains("button 'Credits' (CreditsButton) (can't be clicked)", Commands.Screen());
+
+            foreach ((string button, string shown) in new[] { ("Host", "button 'Start Host'"), ("Join", "button 'Join Game'"), ("Settings", "dropdown ResolutionDropdown") })
+            {
+                GameHarness.Run($"click {button}");
+                Assert.Contains(shown, Commands.Screen());
+                Assert.DoesNotContain("button 'Quit'", Commands.Screen());
+                GameHarness.Run("click Back");
+                Assert.Contains("button 'Quit'", Commands.Screen());
+                Assert.DoesNotContain(shown, Commands.Screen());
+            }
         }
 
         [Fact]

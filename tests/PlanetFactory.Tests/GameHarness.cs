@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using ZenleVia.PlanetFactory.Player;
@@ -47,9 +51,26 @@ namespace ZenleVia.PlanetFactory.Tests
             Boot();
             UnityEngine.Random.InitState(seed);
             // Port 0: the transport picks a free loopback port, so a game running on 7777 does not get in the way.
-            Unity.Netcode.NetworkManager.Singleton.GetComponent<Unity.Netcode.Transports.UTP.UnityTransport>().ConnectionData.Port = 0;
+            NetworkManager.Singleton.GetComponent<UnityTransport>().ConnectionData.Port = 0;
             Run("click Host", $"type UsernameInput {username}", "click Start Host");
             Step(1f);
+        }
+
+        /// <summary>Joins the running host over loopback as the Join menu does, from a second NetworkManager object, and waits (in real time, for the sockets) until the host has the player.</summary>
+        public static NetworkManager Join(string username)
+        {
+            var transport = NetworkManager.Singleton.GetComponent<UnityTransport>();
+            var joiner = new GameObject("Joiner", typeof(NetworkManager), typeof(UnityTransport), typeof(ClientConnectionHandler));
+            UserCredentials.Username = username;
+            joiner.GetComponent<ClientConnectionHandler>().StartClient(transport.ConnectionData.Address, transport.ConnectionData.Port);
+            var manager = joiner.GetComponent<NetworkManager>();
+            var clock = Stopwatch.StartNew();
+            while ((!manager.IsConnectedClient || PlayerManager.Instance.GetPlayerInfoByName(username) == null) && clock.Elapsed.TotalSeconds < 10)
+            {
+                EngineLoop.Step(Frame);
+                Thread.Sleep(2);
+            }
+            return manager;
         }
 
         public static void Step(float seconds)

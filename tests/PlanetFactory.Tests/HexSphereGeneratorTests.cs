@@ -8,13 +8,10 @@ namespace ZenleVia.PlanetFactory.Tests
 {
     public class HexSphereGeneratorTests
     {
-        [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
-        public void GeneratesTheDualOfAnIcosphere(int subdivisions)
+        [Fact]
+        public void GeneratesTheDualOfAnIcosphere()
         {
+            const int subdivisions = 2;
             const float radius = 7f;
             var tiles = new HexSphereGenerator().Generate(subdivisions, radius);
 

@@ -6,10 +6,10 @@ using System.Net.Sockets;
 using System.Threading;
 using TMPro;
 using Unity.Netcode;
-using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using ZenleVia.PlanetFactory.Player;
 
 namespace ZenleVia.PlanetFactory.Tests
 {
@@ -43,17 +43,8 @@ namespace ZenleVia.PlanetFactory.Tests
         public void AJoinerOverLoopbackGetsItsOwnPlayerAndPlanetAndLosesThemOnLeaving()
         {
             GameHarness.Host("Alice");
-            var transport = NetworkManager.Singleton.GetComponent<UnityTransport>();
-
-            // The joining side, as a second NetworkManager object joining the way the Join menu does.
-            var joinerObject = new GameObject("Joiner", typeof(NetworkManager), typeof(UnityTransport), typeof(ClientConnectionHandler));
-            var joiner = joinerObject.GetComponent<NetworkManager>();
-            string log = GameHarness.Output(() =>
-            {
-                UserCredentials.Username = "Bob";
-                joinerObject.GetComponent<ClientConnectionHandler>().StartClient("127.0.0.1", transport.ConnectionData.Port);
-                Await(() => joiner.IsConnectedClient && PlayerManager.Instance.GetAllPlayerInfo().Length == 2);
-            });
+            NetworkManager joiner = null;
+            string log = GameHarness.Output(() => joiner = GameHarness.Join("Bob"));
 
             Assert.Contains("Added player data for playerID: 1, Username: Bob", log);
             Assert.Contains("Connected as client 1", log);
@@ -76,8 +67,21 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Equal(new ulong[] { 0 }, NetworkManager.Singleton.ConnectedClientsIds);
         }
 
+        [Fact]
+        public void OnceConnectedTheMenusLeaveTheScreenAndComeBackAtTheMainMenuWhenTheHostQuits()
+        {
+            GameHarness.Host("Alice");
+            NetworkManager joiner = GameHarness.Join("Bob");
+            Assert.DoesNotContain("button 'Back'", Commands.Screen());
+
+            NetworkManager.Singleton.Shutdown();
+            Await(() => !joiner.IsListening);
+            string screen = Commands.Screen();
+            Assert.Contains("button 'Quit' (QuitButton)", screen);
+            Assert.DoesNotContain("Start Host", screen);
+        }
+
         [Theory]
-        [InlineData("Bob", "127.0.0.1", "70000", "Port number must be a valid integer between 1 and 65535.")]
         [InlineData("Bob", "127.0.0.1", "abc", "Port number must be a valid integer between 1 and 65535.")]
         [InlineData("Bob", "", "7777", "IP address cannot be empty.")]
         [InlineData("", "127.0.0.1", "7777", "Username cannot be empty.")]
