@@ -15,16 +15,7 @@ namespace UnityEngine.AddressableAssets
             this.guid = guid;
         }
 
-        /// <summary>The address (the stand-in uses addresses as GUIDs).</summary>
-        public virtual string AssetGUID => guid;
-
-        public virtual object RuntimeKey => guid;
-
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>() => Addressables.LoadAssetAsync<TObject>(guid);
-
-        public void ReleaseAsset()
-        {
-        }
     }
 
     /// <summary>An AssetReference restricted to assets of type TObject.</summary>

@@ -60,9 +60,6 @@ namespace UnityEngine
             EngineLoop.s_DestroyQueue.Add(obj);
         }
 
-        /// <summary>Destroys the object at once.</summary>
-        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
-
         /// <summary>Keeps the object's root GameObject alive across SceneManager.LoadScene.</summary>
         public static void DontDestroyOnLoad(Object target)
         {

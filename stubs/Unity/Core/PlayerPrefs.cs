@@ -36,7 +36,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value;
-        public static void DeleteKey(string key) => Values.Remove(key);
 
         /// <summary>Writes prefs.json (creating the folder).</summary>
         public static void Save()

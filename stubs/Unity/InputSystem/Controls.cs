@@ -41,7 +41,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         public bool isPressed => value >= 0.5f;
         public bool wasPressedThisFrame => value >= 0.5f && previous < 0.5f;
-        public bool wasReleasedThisFrame => value < 0.5f && previous >= 0.5f;
     }
 
     public class KeyControl : ButtonControl

@@ -26,7 +26,6 @@ namespace UnityEngine.InputSystem
         public KeyControl sKey => Key("s");
         public KeyControl wKey => Key("w");
         public KeyControl spaceKey => Key("space");
-        public KeyControl escapeKey => Key("escape");
 
         private static KeyControl Key(string name) => (KeyControl)InputSystem.GetControl("<Keyboard>/" + name);
     }

@@ -80,8 +80,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputActionMap> maps = new();
 
-        public ReadOnlyArray<InputActionMap> actionMaps => new(maps.ToArray());
-
         /// <summary>Reads Unity's .inputactions JSON: maps[{name, actions[{name, type, interactions, expectedControlType}], bindings[...]}].</summary>
         public static InputActionAsset FromJson(string json)
         {

@@ -25,15 +25,10 @@ namespace UnityEngine
 
         public static Color red => new Color(1f, 0f, 0f);
         public static Color green => new Color(0f, 1f, 0f);
-        public static Color blue => new Color(0f, 0f, 1f);
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f);
         public static Color cyan => new Color(0f, 1f, 1f);
         public static Color magenta => new Color(1f, 0f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-        public static Color grey => gray;
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color aliceBlue => new Color(0.9411765f, 0.972549f, 1f);
         public static Color yellowGreen => new Color(0.6039216f, 0.8039216f, 0.19607843f);
 
@@ -68,8 +63,5 @@ namespace UnityEngine
 
         /// <summary>"RRGGBB" in upper-case hex.</summary>
         public static string ToHtmlStringRGB(Color c) => $"{Byte(c.r):X2}{Byte(c.g):X2}{Byte(c.b):X2}";
-
-        /// <summary>"RRGGBBAA" in upper-case hex.</summary>
-        public static string ToHtmlStringRGBA(Color c) => ToHtmlStringRGB(c) + $"{Byte(c.a):X2}";
     }
 }

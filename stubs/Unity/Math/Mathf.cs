@@ -28,7 +28,6 @@ namespace UnityEngine
         public static float Log(float f) => MathF.Log(f);
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Floor(float f) => MathF.Floor(f);
-        public static float Ceil(float f) => MathF.Ceiling(f);
 
         /// <summary>Rounds half to even.</summary>
         public static float Round(float f) => MathF.Round(f);
@@ -112,19 +111,6 @@ namespace UnityEngine
 
         /// <summary>Wraps t into [0, length).</summary>
         public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - MathF.Abs(t - length);
-        }
-
-        /// <summary>Shortest difference between two angles in degrees (-180..180].</summary>
-        public static float DeltaAngle(float current, float target)
-        {
-            float d = Repeat(target - current, 360f);
-            return d > 180f ? d - 360f : d;
-        }
 
         public static float MoveTowards(float current, float target, float maxDelta) =>
             MathF.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;

@@ -28,8 +28,6 @@ namespace UnityEngine
         /// <summary>Local-space bounds; updated when vertices are set and by RecalculateBounds.</summary>
         public Bounds bounds { get; set; }
 
-        public int vertexCount => verts.Length;
-
         /// <summary>A copy of the vertex positions; setting them recalculates the bounds.</summary>
         public Vector3[] vertices
         {
@@ -103,8 +101,6 @@ namespace UnityEngine
             }
             subMeshes[submesh] = (int[])inTriangles.Clone();
         }
-
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
 
         public void Clear()
         {

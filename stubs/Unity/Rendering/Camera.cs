@@ -9,7 +9,6 @@ namespace UnityEngine
         /// <summary>Vertical field of view in degrees.</summary>
         [field: SerializeField] public float fieldOfView { get; set; } = 60f;
         [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
-        [field: SerializeField] public float farClipPlane { get; set; } = 1000f;
 
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -57,14 +56,6 @@ namespace UnityEngine
             Vector3 d = new Vector3((pos.x / pixelWidth * 2f - 1f) * tan * aspect, (pos.y / pixelHeight * 2f - 1f) * tan, 1f);
             Quaternion rot = transform.rotation;
             return new Ray(transform.position + rot * (d * nearClipPlane), rot * d);
-        }
-
-        /// <summary>The world point at screen pixel (x, y) and depth z in front of the camera.</summary>
-        public Vector3 ScreenToWorldPoint(Vector3 pos)
-        {
-            float tan = TanHalfFov;
-            Vector3 d = new Vector3((pos.x / pixelWidth * 2f - 1f) * tan * aspect, (pos.y / pixelHeight * 2f - 1f) * tan, 1f);
-            return transform.position + transform.rotation * (d * pos.z);
         }
     }
 }

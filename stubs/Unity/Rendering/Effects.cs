@@ -18,7 +18,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         [field: SerializeField] public Color color { get; set; } = Color.white;
-        [field: SerializeField] public float intensity { get; set; } = 1f;
     }
 
     /// <summary>A blank sprite; only its name matters.</summary>

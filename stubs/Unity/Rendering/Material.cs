@@ -51,8 +51,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public bool isEmpty => values.Count == 0;
-
         public void Clear() => values.Clear();
 
         public void SetColor(string name, Color value) => values[name] = value;
@@ -61,7 +59,6 @@ namespace UnityEngine
 
         public Color GetColor(string name) => values.TryGetValue(name, out object v) ? (Color)v : default;
         public float GetFloat(string name) => values.TryGetValue(name, out object v) ? (float)v : 0f;
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out object v) ? (Vector4)v : default;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Physics, RaycastHit and LayerMask (part of the Unity engine, which can't run here).
+// Stand-in for UnityEngine's Physics and RaycastHit (part of the Unity engine, which can't run here).
 using System;
 
 namespace UnityEngine
@@ -14,22 +14,6 @@ namespace UnityEngine
 
         /// <summary>Index of the hit triangle over all submeshes in order.</summary>
         public int triangleIndex { get; set; }
-    }
-
-    /// <summary>A set of layers as a bit mask.</summary>
-    [Serializable]
-    public struct LayerMask
-    {
-        [SerializeField] private int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
     }
 
     /// <summary>Raycasts against the sharedMesh of every enabled MeshCollider on an active object (both faces count).</summary>

@@ -34,12 +34,6 @@ namespace UnityEngine
             }
         }
 
-        public Material sharedMaterial
-        {
-            get { return material; }
-            set { material = value; }
-        }
-
         /// <summary>Copies the renderer's stored property values into dest (after clearing it).</summary>
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(block);
 

@@ -23,8 +23,6 @@ namespace TMPro
         /// <summary>The hint shown while empty (a TMP_Text).</summary>
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
 
-        public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
-
         public string text
         {
             get => m_Text;
@@ -78,9 +76,6 @@ namespace TMPro
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public List<OptionData> options { get => m_Options; set => m_Options = value; }
-
-        /// <summary>Shows the chosen option's text, if set.</summary>
-        public TMP_Text captionText { get => m_CaptionText; set => m_CaptionText = value; }
 
         public int value
         {

@@ -20,16 +20,7 @@ namespace ZenleVia.Util.Networking
             SecondHalf = BitConverter.ToUInt64(bytes[8..]);
         }
 
-        public Guid ToGuid()
-        {
-            Span<byte> bytes = stackalloc byte[16];
-            BitConverter.TryWriteBytes(bytes[..8], FirstHalf);
-            BitConverter.TryWriteBytes(bytes[8..], SecondHalf);
-            return new Guid(bytes);
-        }
-
         public static implicit operator NetworkGuid(Guid guid) => new NetworkGuid(guid);
-        public static implicit operator Guid(NetworkGuid guid) => guid.ToGuid();
 
         public void NetworkSerialize<T>(BufferSerializer<T> serializer) where T : IReaderWriter
         {
@@ -40,6 +31,5 @@ namespace ZenleVia.Util.Networking
         public bool Equals(NetworkGuid other) => FirstHalf == other.FirstHalf && SecondHalf == other.SecondHalf;
         public override bool Equals(object obj) => obj is NetworkGuid other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(FirstHalf, SecondHalf);
-        public override string ToString() => ToGuid().ToString();
     }
 }
