@@ -18,10 +18,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         /// <summary>Completes with the asset, or with null when it could not be loaded.</summary>
         public Task<TObject> Task => task;
 
-        public TObject Result => task == null ? default : task.Result;
-
-        public bool IsDone => task != null && task.IsCompleted;
-
         /// <summary>False for a default (never started) handle.</summary>
         public bool IsValid() => task != null;
     }

@@ -31,8 +31,6 @@ namespace Unity.Collections
         /// <summary>Most elements the list can hold.</summary>
         public readonly int Capacity => 510 / Unsafe.SizeOf<T>();
 
-        public readonly bool IsEmpty => length == 0;
-
         public T this[int index]
         {
             get => Items[index];

@@ -33,9 +33,6 @@ namespace Unity.Collections
             utf8LengthInBytes = (ushort)Encoding.UTF8.GetBytes(source, bytes);
         }
 
-        /// <summary>Length in UTF-8 bytes.</summary>
-        public readonly int Length => utf8LengthInBytes;
-
         public static implicit operator FixedString64Bytes(string s) => new(s);
 
         public override readonly string ToString() => Encoding.UTF8.GetString(((ReadOnlySpan<byte>)bytes)[..utf8LengthInBytes]);
@@ -46,9 +43,5 @@ namespace Unity.Collections
         public override readonly bool Equals(object obj) => obj is FixedString64Bytes o && Equals(o);
 
         public override readonly int GetHashCode() => ToString().GetHashCode();
-
-        public static bool operator ==(FixedString64Bytes a, FixedString64Bytes b) => a.Equals(b);
-
-        public static bool operator !=(FixedString64Bytes a, FixedString64Bytes b) => !a.Equals(b);
     }
 }

@@ -14,10 +14,6 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true, m_DontDestroyOnLoad;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             m_Name = name;
@@ -32,7 +28,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => m_ActiveSelf;

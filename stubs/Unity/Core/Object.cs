@@ -90,19 +90,12 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Cloner.Clone(original, null, true, position, rotation);
 
-        /// <summary>Clones under <paramref name="parent"/> at the given world position and rotation.</summary>
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Cloner.Clone(original, parent, true, position, rotation);
-
         /// <summary>First object of type T on an active GameObject in the scenes (prefabs excluded).</summary>
         public static T FindFirstObjectByType<T>() where T : Object
         {
             T[] all = FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             return all.Length > 0 ? all[0] : null;
         }
-
-        /// <summary>Same as FindFirstObjectByType.</summary>
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
 
         /// <summary>Every object of type T on active GameObjects in the scenes.</summary>
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object

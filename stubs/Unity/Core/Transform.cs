@@ -49,7 +49,6 @@ namespace UnityEngine
         /// <summary>World scale (exact without rotated non-uniform parents).</summary>
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
@@ -106,13 +105,6 @@ namespace UnityEngine
 
         /// <summary>Local direction to world (rotation only).</summary>
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
-        /// <summary>Local vector to world (rotation and scale, no position).</summary>
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 q = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
-            return m_Parent == null ? q : m_Parent.TransformVector(q);
-        }
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {

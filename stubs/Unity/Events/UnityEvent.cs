@@ -16,8 +16,6 @@ namespace UnityEngine.Events
 
         private protected void Add(Delegate d) => listeners.Add(d);
 
-        private protected void Remove(Delegate d) => listeners.Remove(d);
-
         /// <summary>A copy, so listeners may add or remove listeners while the event runs.</summary>
         private protected Delegate[] Snapshot() => listeners.ToArray();
     }
@@ -26,8 +24,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -42,8 +38,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {

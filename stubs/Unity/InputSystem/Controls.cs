@@ -8,8 +8,6 @@ namespace UnityEngine.InputSystem
     {
         public string path { get; internal set; }
 
-        public string name => path.Substring(path.LastIndexOf('/') + 1);
-
         /// <summary>The value as a vector (buttons and axes in x); used by action bindings.</summary>
         internal abstract Vector2 ReadVector(out bool isVector);
     }

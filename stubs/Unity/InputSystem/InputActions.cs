@@ -132,10 +132,6 @@ namespace UnityEngine.InputSystem
             return action == null && throwIfNotFound ? throw new ArgumentException($"No action '{actionNameOrId}'") : action;
         }
 
-        public void Enable() => maps.ForEach(m => m.Enable());
-
-        public void Disable() => maps.ForEach(m => m.Disable());
-
         private static IEnumerable<JsonElement> Items(JsonElement e, string property) =>
             e.TryGetProperty(property, out JsonElement a) && a.ValueKind == JsonValueKind.Array ? a.EnumerateArray() : Array.Empty<JsonElement>();
 
@@ -153,11 +149,6 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-
-        public ReadOnlyArray<InputAction> actions => new(list.ToArray());
-
-        /// <summary>True while any of its actions is enabled.</summary>
-        public bool enabled => list.Exists(a => a.enabled);
 
         public void Enable() => list.ForEach(a => a.Enable());
 
@@ -383,7 +374,6 @@ namespace UnityEngine.InputSystem
             public InputActionPhase phase { get; }
             public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
 
             public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }

@@ -34,8 +34,6 @@ namespace UnityEngine
             this.keys = keys ?? new Keyframe[0];
         }
 
-        public int length => keys.Length;
-
         /// <summary>Value at time t.</summary>
         public float Evaluate(float t)
         {

@@ -39,12 +39,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])norms.Clone(); }
-            set { norms = (Vector3[])value.Clone(); }
-        }
-
         public Vector2[] uv
         {
             get { return (Vector2[])uvs.Clone(); }
@@ -100,15 +94,6 @@ namespace UnityEngine
                 subMeshCount = submesh + 1;
             }
             subMeshes[submesh] = (int[])inTriangles.Clone();
-        }
-
-        public void Clear()
-        {
-            verts = new Vector3[0];
-            norms = new Vector3[0];
-            uvs = new Vector2[0];
-            triangles = new int[0];
-            bounds = default;
         }
 
         public void RecalculateBounds()

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public Quaternion normalized => Normalize(this);
-
         /// <summary>Euler angles in degrees, each in [0, 360).</summary>
         public Vector3 eulerAngles
         {
@@ -163,11 +161,6 @@ namespace UnityEngine
             return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
 
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
         /// <summary>Normalised linear interpolation along the shorter arc, t clamped to [0,1].</summary>
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
         {
@@ -213,10 +206,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        /// <summary>Approximate: true when both describe (nearly) the same rotation.</summary>
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object obj) => obj is Quaternion q && Equals(q);

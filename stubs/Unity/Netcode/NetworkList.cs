@@ -67,22 +67,6 @@ namespace Unity.Netcode
             Raise(NetworkListEvent<T>.EventType.Add, list.Count - 1, item);
         }
 
-        public void Insert(int index, T item)
-        {
-            list.Insert(index, item);
-            Raise(NetworkListEvent<T>.EventType.Insert, index, item);
-        }
-
-        public bool Remove(T item)
-        {
-            int index = list.IndexOf(item);
-            if (index < 0)
-                return false;
-            list.RemoveAt(index);
-            Raise(NetworkListEvent<T>.EventType.Remove, index, item);
-            return true;
-        }
-
         public void RemoveAt(int index)
         {
             T item = list[index];
@@ -95,10 +79,6 @@ namespace Unity.Netcode
             list.Clear();
             Raise(NetworkListEvent<T>.EventType.Clear, 0, default);
         }
-
-        public bool Contains(T item) => list.Contains(item);
-
-        public int IndexOf(T item) => list.IndexOf(item);
 
         public IEnumerator<T> GetEnumerator() => list.GetEnumerator();
 

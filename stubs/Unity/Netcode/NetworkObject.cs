@@ -68,9 +68,6 @@ namespace Unity.Netcode
             return true;
         }
 
-        public bool TrySetParent(NetworkObject parent, bool worldPositionStays = true) =>
-            TrySetParent(parent == null ? null : parent.transform, worldPositionStays);
-
         /// <summary>No-op: nothing is replicated, so visibility has no effect.</summary>
         public void NetworkShow(ulong clientId)
         {

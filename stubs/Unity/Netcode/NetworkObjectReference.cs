@@ -18,12 +18,6 @@ namespace Unity.Netcode
             networkObjectId = networkObject.NetworkObjectId;
         }
 
-        public ulong NetworkObjectId
-        {
-            readonly get => networkObjectId;
-            set => networkObjectId = value;
-        }
-
         /// <summary>Finds the object among the spawned ones; false if it is not (or no longer) spawned.</summary>
         public readonly bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null)
         {

@@ -13,11 +13,6 @@ namespace Unity.Netcode
         void NetworkSerialize<T>(BufferSerializer<T> serializer) where T : IReaderWriter;
     }
 
-    /// <summary>Marks an unmanaged struct that is sent as its raw bytes.</summary>
-    public interface INetworkSerializeByMemcpy
-    {
-    }
-
     /// <summary>The reading or writing side behind a BufferSerializer.</summary>
     public interface IReaderWriter
     {
@@ -50,9 +45,6 @@ namespace Unity.Netcode
 
         public void SerializeValue<T>(ref T value, FastBufferWriter.ForPrimitives unused = default)
             where T : unmanaged, IComparable, IConvertible, IComparable<T>, IEquatable<T> => Raw(ref value);
-
-        public void SerializeValue<T>(ref T value, FastBufferWriter.ForStructs unused = default)
-            where T : unmanaged, INetworkSerializeByMemcpy => Raw(ref value);
 
         /// <summary>When reading, the value is first replaced by <c>new T()</c>.</summary>
         public void SerializeValue<T>(ref T value, FastBufferWriter.ForNetworkSerializable unused = default)
@@ -118,10 +110,6 @@ namespace Unity.Netcode
     {
         /// <summary>Overload selectors for SerializeValue.</summary>
         public struct ForPrimitives
-        {
-        }
-
-        public struct ForStructs
         {
         }
 

@@ -10,7 +10,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
 
         /// <summary>Index of the hit triangle over all submeshes in order.</summary>
         public int triangleIndex { get; set; }

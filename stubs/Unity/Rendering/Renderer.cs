@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         private readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
 
-        [field: SerializeField] public bool enabled { get; set; } = true;
-
         /// <summary>The stored materials (one per submesh).</summary>
         [field: SerializeField] public Material[] sharedMaterials { get; set; } = new Material[0];
 

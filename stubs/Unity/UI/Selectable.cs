@@ -10,12 +10,9 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Interactable = true;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-
-        /// <summary>Interactable and active and enabled.</summary>
-        public virtual bool IsInteractable() => m_Interactable && isActiveAndEnabled;
     }
 
-    /// <summary>A button; a click (the player's "click" command) invokes onClick if IsInteractable().</summary>
+    /// <summary>A button; a click (the player's "click" command) invokes onClick if interactable.</summary>
     public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent

@@ -16,11 +16,8 @@ namespace ZenleVia.Logging
         public static void LogError(object message, UnityEngine.Object context = null, DLogCategory category = null) => Debug.LogError(Format(message, category));
         public static void LogError(object message, DLogCategory category) => LogError(message, null, category);
         public static void LogDev(object message, UnityEngine.Object context = null, DLogCategory category = null) => Log(message, context, category);
-        public static void LogDev(object message, DLogCategory category) => Log(message, null, category);
         public static void LogDevWarning(object message, UnityEngine.Object context = null, DLogCategory category = null) => LogWarning(message, context, category);
-        public static void LogDevWarning(object message, DLogCategory category) => LogWarning(message, null, category);
         public static void LogDevError(object message, UnityEngine.Object context = null, DLogCategory category = null) => LogError(message, context, category);
-        public static void LogDevError(object message, DLogCategory category) => LogError(message, null, category);
 
         private static string Format(object message, DLogCategory category) => category == null ? $"{message}" : $"[{category.Name}] {message}";
     }
