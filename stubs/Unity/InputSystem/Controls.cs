@@ -8,8 +8,6 @@ namespace UnityEngine.InputSystem
     {
         public string path { get; internal set; }
 
-        public string name => path.Substring(path.LastIndexOf('/') + 1);
-
         /// <summary>The value as a vector (buttons and axes in x); used by action bindings.</summary>
         internal abstract Vector2 ReadVector(out bool isVector);
     }
@@ -41,7 +39,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         public bool isPressed => value >= 0.5f;
         public bool wasPressedThisFrame => value >= 0.5f && previous < 0.5f;
-        public bool wasReleasedThisFrame => value < 0.5f && previous >= 0.5f;
     }
 
     public class KeyControl : ButtonControl

@@ -28,8 +28,6 @@ namespace UnityEngine
         /// <summary>Local-space bounds; updated when vertices are set and by RecalculateBounds.</summary>
         public Bounds bounds { get; set; }
 
-        public int vertexCount => verts.Length;
-
         /// <summary>A copy of the vertex positions; setting them recalculates the bounds.</summary>
         public Vector3[] vertices
         {
@@ -39,12 +37,6 @@ namespace UnityEngine
                 verts = (Vector3[])value.Clone();
                 RecalculateBounds();
             }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])norms.Clone(); }
-            set { norms = (Vector3[])value.Clone(); }
         }
 
         public Vector2[] uv
@@ -102,17 +94,6 @@ namespace UnityEngine
                 subMeshCount = submesh + 1;
             }
             subMeshes[submesh] = (int[])inTriangles.Clone();
-        }
-
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
-
-        public void Clear()
-        {
-            verts = new Vector3[0];
-            norms = new Vector3[0];
-            uvs = new Vector2[0];
-            triangles = new int[0];
-            bounds = default;
         }
 
         public void RecalculateBounds()

@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         private readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
 
-        [field: SerializeField] public bool enabled { get; set; } = true;
-
         /// <summary>The stored materials (one per submesh).</summary>
         [field: SerializeField] public Material[] sharedMaterials { get; set; } = new Material[0];
 
@@ -32,12 +30,6 @@ namespace UnityEngine
                 }
                 sharedMaterials[0] = value;
             }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return material; }
-            set { material = value; }
         }
 
         /// <summary>Copies the renderer's stored property values into dest (after clearing it).</summary>
