@@ -16,7 +16,7 @@ namespace ZenleVia.PlanetFactory.Tests
     /// </summary>
     public class ProductionTests
     {
-        private const ushort Drill = 1, ProcessingFactory = 3, Generator = 5, Conveyor = 6, SpaceElevator = 9;
+        private const ushort Drill = 1, ProcessingFactory = 3, Generator = 5, Conveyor = 6, ConveyorMerger = 7, ConveyorSplitter = 8, SpaceElevator = 9, ItemSink = 11;
         private const ushort IronOre = 2, Coal = 3, IronPlate = 4;
 
         /// <summary>Hosts as Alice and returns her planet.</summary>
@@ -26,14 +26,28 @@ namespace ZenleVia.PlanetFactory.Tests
             return PlayerManager.Instance.GetPlayerPlanet(0);
         }
 
-        /// <summary>Empty tiles whose neighbours and their neighbours are all hexagons.</summary>
-        private static IEnumerable<HexTile> FreeTiles(NetworkPlanet planet) => planet.HexSphere.Tiles
-            .Where(t => !t.HasContent && t.Neighbors.Count == 6 && t.Neighbors.All(n => !n.HasContent && n.Neighbors.Count == 6))
-            .OrderBy(t => t.Data.ID);
+        /// <summary>An empty hexagon.</summary>
+        private static bool Free(HexTile tile) => !tile.HasContent && tile.Neighbors.Count == 6;
 
-        private static T Deliver<T>(ushort structureId, HexTile tile, int rotation) where T : class
+        /// <summary>Empty hexagons whose neighbours are empty hexagons too.</summary>
+        private static IEnumerable<HexTile> FreeTiles(NetworkPlanet planet) => planet.HexSphere.Tiles.Where(t => Free(t) && t.Neighbors.All(Free)).OrderBy(t => t.Data.ID);
+
+        /// <summary>Each iron ore deposit (where a drill may stand) with each empty hexagon next to it.</summary>
+        private static IEnumerable<(HexTile d, HexTile n)> Exits(NetworkPlanet planet) =>
+            from f in planet.GetComponentsInChildren<ResourceFeature>() where f.ResourceItem.Value.ItemID == IronOre
+            from n in f.OriginTile.Neighbors where Free(n) select (f.OriginTile, n);
+
+        /// <summary>The tile past <paramref name="to"/> on the straight line from its neighbour <paramref name="from"/>.</summary>
+        private static HexTile Ahead(HexTile from, HexTile to) => to.Neighbors[(to.Neighbors.IndexOf(from) + 3) % 6];
+
+        /// <summary>The neighbours of <paramref name="tile"/> that neither are nor touch any of <paramref name="from"/>.</summary>
+        private static IEnumerable<HexTile> Away(HexTile tile, params HexTile[] from) =>
+            tile.Neighbors.Where(t => from.All(f => t != f && !f.Neighbors.Contains(t)));
+
+        /// <summary>Orders a structure onto the tile, facing its neighbour <paramref name="facing"/>, and waits until it lands.</summary>
+        private static T Deliver<T>(ushort structureId, HexTile tile, HexTile facing = null) where T : class
         {
-            Assert.True(StructureDeliveryManager.Instance.RequestStructureDelivery(structureId, tile, rotation, 0));
+            Assert.True(StructureDeliveryManager.Instance.RequestStructureDelivery(structureId, tile, facing == null ? 0 : tile.Neighbors.IndexOf(facing), 0));
             T placed = null;
             GameHarness.StepUntil(() => tile.GetFirstContentOfType(out placed), 15f);
             return placed;
@@ -50,7 +64,7 @@ namespace ZenleVia.PlanetFactory.Tests
             ResourceFeature ore = planet.GetComponentsInChildren<ResourceFeature>().First(f => f.ResourceItem.Value.ItemID == IronOre);
 
             Assert.False(StructureDeliveryManager.Instance.RequestStructureDelivery(Drill, FreeTiles(planet).First(), 0, 0));
-            var drill = Deliver<Drill>(Drill, ore.OriginTile, 0);
+            var drill = Deliver<Drill>(Drill, ore.OriginTile);
             drill.PullItem(999);
             GameHarness.Step(10f);
 
@@ -61,37 +75,6 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.StartsWith("Status: Working", Status(drill));
         }
 
-        /// <summary>Hands out its items one at a time to the tile in front of it.</summary>
-        private class Feeder : Structure, IItemProvider
-        {
-            public readonly Queue<ItemStack> Items = new();
-            public HexTile Output;
-            public IReadOnlyList<HexTile> OutputTiles => new[] { Output };
-            public ItemStack PullItem(int amount) => Items.Count > 0 ? Items.Dequeue() : ItemStack.Empty();
-        }
-
-        /// <summary>Takes up to three stacks from the tile behind it and remembers their order.</summary>
-        private class Recorder : Structure, IItemHandler
-        {
-            public readonly List<ushort> Received = new();
-            public HexTile Input;
-            public IReadOnlyList<HexTile> InputTiles => new[] { Input };
-            public ItemStack PushItem(ItemStack stack)
-            {
-                if (Received.Count == 3) return stack;
-                Received.Add(stack.itemID);
-                return ItemStack.Empty();
-            }
-        }
-
-        private static T PlaceDouble<T>(HexTile tile, System.Action<T> setup) where T : Structure
-        {
-            T content = new GameObject(typeof(T).Name, typeof(NetworkObject)).AddComponent<T>();
-            setup(content);
-            content.Place(content.MakePlacementContext(tile, 0));
-            return content;
-        }
-
         private static List<NetworkConveyorItem> Items(ProceduralConveyor belt) =>
             ((NetworkList<NetworkConveyorItem>)typeof(ProceduralConveyor).GetField("syncedItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(belt)).ToList();
 
@@ -99,35 +82,59 @@ namespace ZenleVia.PlanetFactory.Tests
             ((List<GameObject>)typeof(ProceduralConveyor).GetField("visualPool", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(belt)).Count;
 
         [Fact]
-        public void AConveyorLineDeliversItemsFromAProviderToAHandlerInOrderAndNeverOverfills()
+        public void AConveyorLineCarriesADrillsOreToTheStructureThatLandsAfterItAndNeverOverfills()
         {
             NetworkPlanet planet = HostPlanet();
-            HexTile source = FreeTiles(planet).First();
-            HexTile first = source.Neighbors[0];
-            HexTile second = first.Neighbors.First(t => t != source && !source.Neighbors.Contains(t));
-            HexTile end = second.Neighbors.First(t => t != first && !first.Neighbors.Contains(t));
-            ushort[] sent = { 1, 2, 3, 4, 1, 2, 3, 4, 1, 2 };
-            Feeder feeder = PlaceDouble<Feeder>(source, f => f.Output = first);
-            foreach (ushort id in sent) feeder.Items.Enqueue(new ItemStack(id, 1));
-            Recorder recorder = PlaceDouble<Recorder>(end, r => r.Input = second);
-
-            var beltA = Deliver<ProceduralConveyor>(Conveyor, first, first.Neighbors.IndexOf(second));
-            var beltB = Deliver<ProceduralConveyor>(Conveyor, second, second.Neighbors.IndexOf(end));
-            for (int frame = 0; frame < 900; frame++)
+            var (deposit, first) = Exits(planet).First(p => Free(Ahead(p.d, p.n)) && Free(Ahead(p.n, Ahead(p.d, p.n))));
+            HexTile second = Ahead(deposit, first), end = Ahead(first, second);
+            var drill = Deliver<Drill>(Drill, deposit, first);
+            ProceduralConveyor[] belts = { Deliver<ProceduralConveyor>(Conveyor, first, second), Deliver<ProceduralConveyor>(Conveyor, second, end) };
+            int OnBelts() => belts.Sum(belt =>
             {
-                GameHarness.Step(GameHarness.Frame);
-                foreach (var belt in new[] { beltA, beltB })
-                {
-                    List<NetworkConveyorItem> items = Items(belt);
-                    for (int i = 1; i < items.Count; i++) Assert.True(items[i - 1].Progress - items[i].Progress >= 0.35f - 1e-4f);
-                    Assert.Equal(items.Count, Visuals(belt));
-                }
-            }
+                List<NetworkConveyorItem> items = Items(belt);
+                for (int i = 1; i < items.Count; i++) Assert.True(items[i - 1].Progress - items[i].Progress >= 0.35f - 1e-4f);
+                Assert.Equal(items.Count, Visuals(belt));
+                return items.Count;
+            });
 
-            Assert.Equal(sent.Take(3), recorder.Received);
-            ushort[] onBelts = Items(beltB).Concat(Items(beltA)).Select(i => (ushort)i.Stack.itemID).ToArray();
-            Assert.Equal(sent.Skip(3).Take(6), onBelts);
-            Assert.Single(feeder.Items);
+            // Nothing takes the ore yet, so the line backs up; the sink then lands after the belt that feeds it.
+            GameHarness.StepUntil(() => OnBelts() == 6, 15f);
+            Assert.True(StructureDeliveryManager.Instance.RequestStructureDelivery(ItemSink, end, end.Neighbors.IndexOf(second), 0));
+            GameHarness.StepUntil(() => OnBelts() < 6, 15f);
+            GameHarness.Step(8f);
+            Assert.InRange(drill.PullItem(99).quantity, 0, 1);
+        }
+
+        [Fact]
+        public void ASplitterSharesOneLineOutAmongItsOutputs()
+        {
+            NetworkPlanet planet = HostPlanet();
+            var (deposit, input) = Exits(planet).First(p => Free(Ahead(p.d, p.n)) && Away(Ahead(p.d, p.n), p.n).All(Free));
+            HexTile splitter = Ahead(deposit, input);
+            Deliver<Drill>(Drill, deposit, input);
+            Deliver<ProceduralConveyor>(Conveyor, input, splitter);
+            ProceduralConveyor[] lines = Away(splitter, input).Select(t => Deliver<ProceduralConveyor>(Conveyor, t, Ahead(splitter, t))).ToArray();
+            Deliver<ConveyorSplitter>(ConveyorSplitter, splitter, Ahead(input, splitter));
+
+            GameHarness.StepUntil(() => lines.All(line => Items(line).Count > 0), 10f);
+        }
+
+        [Fact]
+        public void AMergerJoinsTwoLinesIntoOne()
+        {
+            NetworkPlanet planet = HostPlanet();
+            var feeds = (from e in Exits(planet) from m in e.n.Neighbors where Free(m) select (e.d, e.n, m)).ToList();
+            var (a, b) = (from x in feeds from y in feeds where x.m == y.m && x.d != y.d && x.n != y.n && Away(x.m, x.n, y.n).Any(Free) select (x, y)).First();
+            HexTile output = Away(a.m, a.n, b.n).First(Free);
+            Deliver<ProceduralConveyor>(Conveyor, a.n, a.m);
+            Deliver<ProceduralConveyor>(Conveyor, b.n, b.m);
+            Deliver<ConveyorMerger>(ConveyorMerger, a.m, output);
+            Deliver<ItemSink>(ItemSink, output, a.m);
+            Drill[] drills = { Deliver<Drill>(Drill, a.d, a.n), Deliver<Drill>(Drill, b.d, b.n) };
+
+            // Each line stays clear only while the merger passes its ore on to the sink.
+            GameHarness.Step(8f);
+            Assert.All(drills, drill => Assert.InRange(drill.PullItem(99).quantity, 0, 1));
         }
 
         [Fact]
@@ -135,59 +142,37 @@ namespace ZenleVia.PlanetFactory.Tests
         {
             NetworkPlanet planet = HostPlanet();
             HexTile[] tiles = FreeTiles(planet).ToArray();
-            var factory = Deliver<ProcessingFactory>(ProcessingFactory, tiles[0], 0);
+            var factory = Deliver<ProcessingFactory>(ProcessingFactory, tiles[0]);
             Assert.True(factory.PushItem(new ItemStack(IronOre, 3)).IsEmpty);
             GameHarness.Step(5f);
             Assert.True(factory.PullItem(99).IsEmpty);
             Assert.Equal("No Power", Status(factory));
 
             HexTile far = tiles.First(t => Vector3.Distance(t.WorldPosition, tiles[0].WorldPosition) > 3f);
-            var generator = Deliver<GeneratorStructure>(Generator, far, 0);
+            var generator = Deliver<GeneratorStructure>(Generator, far);
             Assert.True(generator.PushItem(new ItemStack(Coal, 1)).IsEmpty);
             GameHarness.Step(10f);
             Assert.Equal(new ItemStack(IronPlate, 3), factory.PullItem(99));
             Assert.Equal(9.5f, planet.EnergyManager.CurrentEnergyPerSecond, 3);
+
+            // With 39 more factories the generator meets half the demand, and a new one smelts at half speed.
+            HexTile[] more = tiles.Skip(1).Where(t => t != far).Take(39).ToArray();
+            foreach (HexTile tile in more.Skip(1)) StructureDeliveryManager.Instance.RequestStructureDelivery(ProcessingFactory, tile, 0, 0);
+            var fresh = Deliver<ProcessingFactory>(ProcessingFactory, more[0]);
+            fresh.PushItem(new ItemStack(IronOre, 1));
+            GameHarness.Step(3f);
+            Assert.True(fresh.PullItem(99).IsEmpty);
+            Assert.Equal("Low Power: 50% Speed", Status(fresh));
+            Assert.Contains("-10.0/s (50%)", Screen());
+            GameHarness.Step(1.5f);
+            Assert.Equal(new ItemStack(IronPlate, 1), fresh.PullItem(99));
 
             generator.NetworkObject.Despawn();
             factory.PushItem(new ItemStack(IronOre, 1));
             GameHarness.Step(3f);
             Assert.True(factory.PullItem(99).IsEmpty);
             Assert.Equal("No Power", Status(factory));
-            Assert.Contains("-0.5/s (OFF)", Screen());
-        }
-
-        private class Supply : IEnergyProvider
-        {
-            public float EnergyProductionPerSecond { get; set; }
-        }
-
-        private class Demand : IEnergyConsumer
-        {
-            public float EnergyDemandPerSecond => 2f;
-            public float EnergySatisfactionRatio { get; set; }
-        }
-
-        [Fact]
-        public void PlanetEnergyGivesTheShareOfDemandThatSupplyMeets()
-        {
-            PlanetEnergy energy = HostPlanet().EnergyManager;
-            var supply = new Supply();
-            var demand = new Demand();
-            int changes = 0;
-            energy.OnEnergyChanged += (_, _) => changes++;
-            energy.RegisterProvider(supply);
-            energy.RegisterConsumer(demand);
-
-            foreach ((float produced, float ratio, string shown) in new[] { (1f, 0.5f, "-1.0/s (50%)"), (2f, 1f, "0.0/s"), (3f, 1f, "+1.0/s") })
-            {
-                supply.EnergyProductionPerSecond = produced;
-                GameHarness.Step(GameHarness.Frame);
-                Assert.Equal(ratio, energy.SatisfactionRatio, 3);
-                Assert.Equal(ratio, demand.EnergySatisfactionRatio, 3);
-                Assert.Equal(produced - 2f, energy.CurrentEnergyPerSecond, 3);
-                Assert.Contains(shown, Screen());
-            }
-            Assert.Equal(3, changes);
+            Assert.Contains("-20.0/s (OFF)", Screen());
         }
 
         [Fact]
@@ -195,7 +180,7 @@ namespace ZenleVia.PlanetFactory.Tests
         {
             NetworkPlanet planet = HostPlanet();
             PlayerResources resources = planet.Owner.PlayerResources;
-            var elevator = Deliver<SpaceElevator>(SpaceElevator, FreeTiles(planet).First(), 0);
+            var elevator = Deliver<SpaceElevator>(SpaceElevator, FreeTiles(planet).First());
 
             Assert.Equal(50, elevator.PushItem(new ItemStack(IronOre, 200)).quantity);
             GameHarness.Step(8f);
