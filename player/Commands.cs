@@ -31,7 +31,7 @@ namespace ZenleVia.PlanetFactory.Player
                 if (Time.frameCount <= busyFrame || Time.time < busyUntil) return false;
                 if (heldControl != null)
                 {
-                    foreach (string control in heldControl.Split('+')) InputSystem.SetControl(control, 0f);
+                    Set(heldControl, 0f);
                     heldControl = null;
                     busyFrame = Time.frameCount;
                     return false;
@@ -51,12 +51,12 @@ namespace ZenleVia.PlanetFactory.Player
                 {
                     case "key":
                         heldControl = parts[1];
-                        foreach (string control in heldControl.Split('+')) InputSystem.SetControl(control, 1f);
+                        Set(heldControl, 1f);
                         busyUntil = parts.Length > 2 ? Time.time + Number(parts[2]) : 0f;
                         break;
                     case "hold":
                     case "release":
-                        foreach (string control in parts[1].Split('+')) InputSystem.SetControl(control, parts[0] == "hold" ? 1f : 0f);
+                        Set(parts[1], parts[0] == "hold" ? 1f : 0f);
                         break;
                     case "mouse":
                         InputSystem.SetPointerPosition(new Vector2(Number(parts[1]), Number(parts[2])));
@@ -98,6 +98,12 @@ namespace ZenleVia.PlanetFactory.Player
             }
             // Every command takes at least one frame, so the next one sees what this one caused.
             busyFrame = Time.frameCount;
+        }
+
+        /// <summary>Sets each control of a `+`-joined list to the value (1 pressed, 0 released).</summary>
+        private static void Set(string controls, float value)
+        {
+            foreach (string control in controls.Split('+')) InputSystem.SetControl(control, value);
         }
 
         private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

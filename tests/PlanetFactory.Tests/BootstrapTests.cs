@@ -30,11 +30,13 @@ namespace ZenleVia.PlanetFactory.Tests
             foreach ((string button, string shown) in new[] { ("Host", "button 'Start Host'"), ("Join", "button 'Join Game'"), ("Settings", "dropdown ResolutionDropdown") })
             {
                 GameHarness.Run($"click {button}");
-                Assert.Contains(shown, Commands.Screen());
-                Assert.DoesNotContain("button 'Quit'", Commands.Screen());
+                string menu = Commands.Screen();
+                Assert.Contains(shown, menu);
+                Assert.DoesNotContain("button 'Quit'", menu);
                 GameHarness.Run("click Back");
-                Assert.Contains("button 'Quit'", Commands.Screen());
-                Assert.DoesNotContain(shown, Commands.Screen());
+                string main = Commands.Screen();
+                Assert.Contains("button 'Quit'", main);
+                Assert.DoesNotContain(shown, main);
             }
         }
 

@@ -6,6 +6,7 @@ using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Xunit;
 using ZenleVia.PlanetFactory.Player;
 
 namespace ZenleVia.PlanetFactory.Tests
@@ -56,7 +57,7 @@ namespace ZenleVia.PlanetFactory.Tests
             Step(1f);
         }
 
-        /// <summary>Joins the running host over loopback as the Join menu does, from a second NetworkManager object, and waits (in real time, for the sockets) until the host has the player.</summary>
+        /// <summary>Joins the running host over loopback as the Join menu does, from a second NetworkManager object, and waits until the host has the player.</summary>
         public static NetworkManager Join(string username)
         {
             var transport = NetworkManager.Singleton.GetComponent<UnityTransport>();
@@ -64,13 +65,20 @@ namespace ZenleVia.PlanetFactory.Tests
             UserCredentials.Username = username;
             joiner.GetComponent<ClientConnectionHandler>().StartClient(transport.ConnectionData.Address, transport.ConnectionData.Port);
             var manager = joiner.GetComponent<NetworkManager>();
+            Await(() => manager.IsConnectedClient && PlayerManager.Instance.GetPlayerInfoByName(username) != null);
+            return manager;
+        }
+
+        /// <summary>Steps frames, giving the transport's socket threads real time, until done (at most 10 s).</summary>
+        public static void Await(Func<bool> done)
+        {
             var clock = Stopwatch.StartNew();
-            while ((!manager.IsConnectedClient || PlayerManager.Instance.GetPlayerInfoByName(username) == null) && clock.Elapsed.TotalSeconds < 10)
+            while (!done() && clock.Elapsed.TotalSeconds < 10)
             {
                 EngineLoop.Step(Frame);
                 Thread.Sleep(2);
             }
-            return manager;
+            Assert.True(done(), "Not reached within 10 s.");
         }
 
         public static void Step(float seconds)

@@ -1,9 +1,6 @@
-using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
@@ -15,18 +12,6 @@ namespace ZenleVia.PlanetFactory.Tests
 {
     public class JoinTests
     {
-        /// <summary>Steps frames, giving the transport's socket threads real time, until done (at most 10 s).</summary>
-        private static void Await(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < 10)
-            {
-                EngineLoop.Step(GameHarness.Frame);
-                Thread.Sleep(2);
-            }
-            Assert.True(done(), "Not reached within 10 s.");
-        }
-
         private static T Find<T>(string name) where T : Component =>
             UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).First(c => c.gameObject.name == name);
 
@@ -57,7 +42,7 @@ namespace ZenleVia.PlanetFactory.Tests
             log = GameHarness.Output(() =>
             {
                 joiner.Shutdown();
-                Await(() => PlayerManager.Instance.GetAllPlayerInfo().Length == 1);
+                GameHarness.Await(() => PlayerManager.Instance.GetAllPlayerInfo().Length == 1);
                 GameHarness.Step(0.1f);
             });
             Assert.Contains("Removed tracked player and planet for playerID: 1", log);
@@ -75,7 +60,7 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.DoesNotContain("button 'Back'", Commands.Screen());
 
             NetworkManager.Singleton.Shutdown();
-            Await(() => !joiner.IsListening);
+            GameHarness.Await(() => !joiner.IsListening);
             string screen = Commands.Screen();
             Assert.Contains("button 'Quit' (QuitButton)", screen);
             Assert.DoesNotContain("Start Host", screen);
@@ -108,7 +93,7 @@ namespace ZenleVia.PlanetFactory.Tests
             string log = GameHarness.Output(() =>
             {
                 GameHarness.Run("type UsernameInput Bob", "type IpInput localhost", $"type PortInput {port}", "click Join Game");
-                Await(() => !NetworkManager.Singleton.IsListening);
+                GameHarness.Await(() => !NetworkManager.Singleton.IsListening);
             });
             Assert.Contains($"Disconnected: Failed to connect to localhost:{port}", log);
             Assert.True(Find<Button>("JoinGameButton").interactable);
