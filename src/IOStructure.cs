@@ -451,6 +451,7 @@ namespace ZenleVia.PlanetFactory {
         // this returns false, so checking HasInputQuantity first avoids a partial consume.
         if (buffer.quantity >= remaining) {
           buffer.quantity -= remaining;
+          if (buffer.quantity == 0) { buffer.itemID = ItemID.None; }
           netInputBuffers[i] = buffer; // Write back modified stack
           return true;
         } else {
@@ -476,6 +477,7 @@ namespace ZenleVia.PlanetFactory {
       // This succeeds only when this one buffer holds enough; otherwise nothing changes.
       if (buffer.quantity >= amount) {
         buffer.quantity -= amount;
+        if (buffer.quantity == 0) { buffer.itemID = ItemID.None; }
         netInputBuffers[inputIndex] = buffer;
         return true;
       }

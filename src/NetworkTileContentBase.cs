@@ -86,9 +86,9 @@ namespace ZenleVia.PlanetFactory
                 netFacingNeighborIndex.Value = ctx.FacingNeighborIndex;
             }
 
-            // Footprint may still hold a value from an earlier placement at this point.
-            // GetScaleForTile uses it when it is set, and only falls back to the new origin
-            // otherwise.
+            // A footprint from an earlier placement is dropped first, so GetScaleForTile works
+            // the scale out from the new origin's footprint.
+            Footprint = null;
             float scale = GetScaleForTile(OriginTile).x;
             var footprint = ctx.Footprint;
             // The footprint is copied to an array so the lazy GetFootprintTiles sequence is not
@@ -264,9 +264,13 @@ namespace ZenleVia.PlanetFactory
         {
             base.OnNetworkDespawn();
 
-            // Only the origin tile is cleared here. Other footprint tiles added on clients are not
-            // removed in this method.
             OriginTile?.RemoveContent(this);
+
+            // On clients WaitAndSetParent added this to every footprint tile, so they are cleared
+            // too.
+            if (!IsServer && Footprint != null)
+                foreach (var t in Footprint)
+                    t.RemoveContent(this);
         }
     }
 }

@@ -209,18 +209,15 @@ namespace ZenleVia.PlanetFactory
 				ulong clientId = kvp.Key;
 				var shroudedTiles = kvp.Value;
 
-				// Each tile overwrites the result of the tile before it, so for a given client the
-				// last tile in the footprint decides show or hide.
-				foreach (var tile in tiles)
+				// Hidden from a client while any tile of the footprint is shrouded for it, with one
+				// show or hide call per client.
+				if (tiles.Any(shroudedTiles.Contains))
 				{
-					if (shroudedTiles.Contains(tile))
-					{
-						networkObject.NetworkHide(clientId);
-					}
-					else
-					{
-						networkObject.NetworkShow(clientId);
-					}
+					networkObject.NetworkHide(clientId);
+				}
+				else
+				{
+					networkObject.NetworkShow(clientId);
 				}
 			}
 		}
@@ -336,7 +333,8 @@ namespace ZenleVia.PlanetFactory
 			{
 				var netObj = ((NetworkBehaviour)content).NetworkObject;
 
-				if (isShrouded)
+				// Content reaching onto another shrouded tile stays hidden.
+				if (isShrouded || content.Footprint.Any(t => set.Contains(t.Data.ID)))
 					netObj.NetworkHide(clientId);
 				else
 					netObj.NetworkShow(clientId);

@@ -408,6 +408,8 @@ namespace ZenleVia.PlanetFactory
                 }
             }
 
+            // The belt mesh built last time is this component's own; it goes before the new one.
+            Destroy(meshFilter.mesh);
             meshFilter.mesh = new Mesh
             {
                 vertices = verts.ToArray(),

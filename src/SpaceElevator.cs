@@ -96,12 +96,21 @@ namespace ZenleVia.PlanetFactory
                 // Space left in this slot under the item's max stack size, never negative.
                 int spaceInSlot = slot.IsEmpty ? incomingItemData.MaxStackSize : Mathf.Max(0, incomingItemData.MaxStackSize - slot.quantity);
 
+                // What the buffer and the lifts already hold of this item, earlier transfers of
+                // this call included, will need storage room too.
+                int pending = 0;
+                for (int k = 0; k < processingBuffer.Length; k++)
+                {
+                    if (processingBuffer[k].itemID == incomingStack.itemID) pending += processingBuffer[k].quantity;
+                    if (activeProcessing[k].itemID == incomingStack.itemID) pending += activeProcessing[k].quantity;
+                }
+
                 int spaceInStorage = 0;
                 // Scans down from the full quantity to the largest amount storage can take.
                 // Example: 8 incoming, storage fits 5, so 5.
                 for (int j = incomingStack.quantity; j > 0; j--)
                 {
-                    if (playerResources.CanFitResource(incomingStack.itemID, j))
+                    if (playerResources.CanFitResource(incomingStack.itemID, j + pending))
                     {
                         spaceInStorage = j;
                         break;
@@ -181,18 +190,27 @@ namespace ZenleVia.PlanetFactory
                     if (processingProgress[i] >= processingTime)
                     {
                         int spaceInStorage = 0;
-                        // The out value is pushed back into the buffer when positive.
+                        // The out value is pushed back into the buffer when positive; what the
+                        // buffer does not take either stays on the lift, which waits at the top
+                        // and tries again next frame.
                         if (playerResources.AddResource(activeProcessing[i].itemID, activeProcessing[i].quantity, out spaceInStorage))
                         {
                             if (spaceInStorage > 0)
-                                PushItem(new ItemStack(activeProcessing[i].itemID, spaceInStorage));
+                                spaceInStorage = PushItem(new ItemStack(activeProcessing[i].itemID, spaceInStorage)).quantity;
                         }
 
-                        activeProcessing[i] = ItemStack.Empty();
-                        processingProgress[i] = 0f;
-                        // The return trip takes another processingTime, so a full cycle is twice
-                        // processingTime.
-                        processingStates[i] = ProcessingState.GoingDown;
+                        if (spaceInStorage > 0)
+                        {
+                            activeProcessing[i].quantity = spaceInStorage;
+                        }
+                        else
+                        {
+                            activeProcessing[i] = ItemStack.Empty();
+                            processingProgress[i] = 0f;
+                            // The return trip takes another processingTime, so a full cycle is
+                            // twice processingTime.
+                            processingStates[i] = ProcessingState.GoingDown;
+                        }
                     }
                 }
                 else if (processingStates[i] == ProcessingState.GoingDown)

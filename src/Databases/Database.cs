@@ -37,6 +37,10 @@ namespace ZenleVia.PlanetFactory.Databases
         /// Shared by concurrent Load callers so only one Addressables load runs per database type.
         /// </summary>
         private static Task<TDatabase> loadingTask;
+        /// <summary>
+        /// The sub-database loads made by Initialize, released with this asset.
+        /// </summary>
+        private readonly List<AsyncOperationHandle<SubDatabase<TValue, TWrapper>>> subDatabaseHandles = new();
 
         /// <summary>
         /// Extracts a key from a value based on specific properties.
@@ -76,7 +80,8 @@ namespace ZenleVia.PlanetFactory.Databases
         public static Task Load(string addressableKey)
         {
             // Once loaded, further Load calls complete immediately without touching Addressables.
-            if (_instance != null)
+            // While Initialize is still filling lookup, the pending task is returned below.
+            if (_instance != null && (loadingTask == null || loadingTask.IsCompleted))
                 return Task.FromResult(_instance);
 
             // A second caller during loading gets the same pending task rather than starting
@@ -99,18 +104,21 @@ namespace ZenleVia.PlanetFactory.Databases
                 Addressables.Release(handle);
             }
 
+            foreach (var subDatabaseHandle in subDatabaseHandles)
+                Addressables.Release(subDatabaseHandle);
+            subDatabaseHandles.Clear();
+
             _instance = null;
         }
         private static async Task<TDatabase> LoadInternal(string addressableKey)
         {
             handle = Addressables.LoadAssetAsync<TDatabase>(addressableKey);
             var db = await handle.Task;
-            // Cleared before the result is checked, so after a failed load a later Load call
-            // starts a fresh attempt.
-            loadingTask = null;
 
             if (db == null)
             {
+                // Cleared so that after a failed load a later Load call starts a fresh attempt.
+                loadingTask = null;
                 DLogger.LogDevError($"{typeof(TDatabase).Name} could not be loaded. Check the address: {addressableKey}");
                 Addressables.Release(handle);
                 return null;
@@ -121,14 +129,16 @@ namespace ZenleVia.PlanetFactory.Databases
             if (db.shouldLoad)
             {
                 // Set before Initialize finishes, so Instance is non-null while lookup is still
-                // being filled.
+                // being filled; Load hands out the pending task until then.
                 _instance = db;
                 await db.Initialize();
+                loadingTask = null;
 
                 return _instance;
             }
             else
             {
+                loadingTask = null;
                 Addressables.Release(handle);
                 return null;
 
@@ -173,6 +183,7 @@ namespace ZenleVia.PlanetFactory.Databases
             foreach (var subDbRef in SubDatabaseReferences)
             {
                 var handle = subDbRef.LoadAssetAsync<SubDatabase<TValue, TWrapper>>();
+                subDatabaseHandles.Add(handle);
                 subDbTasks.Add(handle.Task);
             }
 

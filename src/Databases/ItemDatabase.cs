@@ -100,6 +100,10 @@ namespace ZenleVia.PlanetFactory.Databases
             }
 
             lookup[itemData.ItemID] = itemData;
+            // An item made with the parameterised constructor has no internal name to look up.
+            if (itemData.InternalItemName == null)
+                return;
+
             stringToId[itemData.InternalItemName] = itemData.ItemID;
             idToString[itemData.ItemID] = itemData.InternalItemName;
         }

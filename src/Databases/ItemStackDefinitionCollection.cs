@@ -38,8 +38,9 @@ namespace ZenleVia.PlanetFactory.Databases
 
             public static implicit operator ItemStack(ItemStackEntry entry)
             {
-                // A missing definition becomes an invalid-id stack that keeps its quantity.
-                return new ItemStack(entry.itemDefinition != null ? entry.itemDefinition.Value.ItemID : ItemID.INVALID_ID, entry.quantity);
+                // A missing definition, or one without item data, becomes an invalid-id stack that keeps
+                // its quantity.
+                return new ItemStack(entry.itemDefinition != null ? entry.itemDefinition.ItemID : ItemID.INVALID_ID, entry.quantity);
             }
         }
     }

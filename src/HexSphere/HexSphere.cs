@@ -19,7 +19,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
         // Generation Settings
         [Header("Generation Settings")]
         [SerializeField, Range(0, 10)] private int subdivisions = 3;
-        [field: SerializeField] public float Radius { get; } = 5f;
+        [field: SerializeField] public float Radius { get; private set; } = 5f;
         [SerializeField] private float chunkSize = 3f; // world-space chunk size
 
         // Biomes & Terrain
@@ -183,8 +183,8 @@ namespace ZenleVia.PlanetFactory.HexSphere
             {
                 chunk.RebuildMesh();
 
-                // The collider holds the mesh assigned at build time; a later RebuildMesh in
-                // LateUpdate creates a new Mesh and does not update this sharedMesh.
+                // RebuildMesh creates a new Mesh each time, so LateUpdate hands each rebuilt mesh
+                // to this collider as well.
                 var chunkCollider = chunk.gameObject.AddComponent<MeshCollider>();
                 chunkCollider.sharedMesh = chunk.Mesh;
                 chunkColliders[chunk] = chunkCollider;
@@ -254,7 +254,10 @@ namespace ZenleVia.PlanetFactory.HexSphere
             foreach (var chunk in chunks.Values)
             {
                 if (chunk.IsDirty)
+                {
                     chunk.RebuildMesh();
+                    chunkColliders[chunk].sharedMesh = chunk.Mesh;
+                }
             }
         }
 
@@ -634,6 +637,9 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // Recalculating replaces the normals set above; the flat face and wall normals are
             // kept only where a vertex is unshared, which is always true here.
             mesh.RecalculateNormals();
+            // The mesh it replaces was built here too, and nothing else holds it.
+            if (meshFilter.sharedMesh != null)
+                Destroy(meshFilter.sharedMesh);
             meshFilter.sharedMesh = mesh;
 
             IsDirty = false;

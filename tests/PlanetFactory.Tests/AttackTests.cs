@@ -171,6 +171,14 @@ namespace ZenleVia.PlanetFactory.Tests
 
             Assert.Contains("Tile 5 destroyed on player 'Bob' planet.", Play("console destroy_tile Bob 5"));
             Assert.True(Bob.HexSphere.GetTile(5).IsDestroyed);
+
+            // A destroyed tile is no longer under the pointer; its neighbour still is.
+            Play("mouse 960 540");
+            Assert.True(InteractionManager.Instance.GetHoveredTile(Own.HexSphere, out HexTile hovered));
+            Play($"console destroy_tile Alice {hovered.Data.ID}");
+            Assert.True(InteractionManager.Instance.GetHoveredTile(Own.HexSphere, out HexTile after) && after != hovered);
+            Play(GameHarness.Aim(hovered.Neighbors[0].WorldPosition));
+            Assert.True(InteractionManager.Instance.GetHoveredTile(Own.HexSphere, out after) && after == hovered.Neighbors[0]);
             Play("click Exit Attack Mode");
             Assert.Contains("button 'T'", Play("screen"));
         }

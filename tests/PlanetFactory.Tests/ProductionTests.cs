@@ -153,6 +153,7 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.True(generator.PushItem(new ItemStack(Coal, 1)).IsEmpty);
             GameHarness.Step(10f);
             Assert.Equal(new ItemStack(IronPlate, 3), factory.PullItem(99));
+            Assert.Equal("No valid recipe", Status(factory));
             Assert.Equal(9.5f, planet.EnergyManager.CurrentEnergyPerSecond, 3);
 
             // With 39 more factories the generator meets half the demand, and a new one smelts at half speed.
@@ -191,6 +192,16 @@ namespace ZenleVia.PlanetFactory.Tests
             resources.AddResource(IronOre, 999, out int notAdded);
             Assert.Equal(150, notAdded);
             Assert.Equal(10, elevator.PushItem(new ItemStack(IronOre, 10)).quantity);
+
+            // Room for 60: the buffer takes 60 in all, and what storage cannot take when it arrives waits on the lift.
+            resources.RemoveResource(IronOre, 60);
+            Assert.Equal(90, elevator.PushItem(new ItemStack(IronOre, 150)).quantity);
+            resources.AddResource(IronOre, 60, out _);
+            GameHarness.Step(12f);
+            resources.RemoveResource(IronOre, 999);
+            GameHarness.Step(1f);
+            Assert.True(resources.HasResource(IronOre, 60));
+            Assert.False(resources.HasResource(IronOre, 61));
         }
     }
 }

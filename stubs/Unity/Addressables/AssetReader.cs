@@ -148,7 +148,7 @@ namespace UnityEngine.AddressableAssets
             }
         }
 
-        /// <summary>Unity's rules: public or [SerializeField]/[SerializeReference] instance fields, and [field: SerializeField] properties by name.</summary>
+        /// <summary>Unity's rules: public or [SerializeField]/[SerializeReference] instance fields, and [field: SerializeField] properties by name; readonly fields are not serialized.</summary>
         private static FieldInfo FindField(Type type, string name)
         {
             for (var t = type; t != null; t = t.BaseType)
@@ -159,7 +159,7 @@ namespace UnityEngine.AddressableAssets
                     return f;
                 }
                 f = t.GetField($"<{name}>k__BackingField", Declared);
-                if (f != null && f.IsDefined(typeof(SerializeField)))
+                if (f != null && !f.IsInitOnly && f.IsDefined(typeof(SerializeField)))
                 {
                     return f;
                 }
