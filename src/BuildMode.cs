@@ -134,10 +134,11 @@ namespace ZenleVia.PlanetFactory
                 placementSystem.SetSelectedPrefab(currentStructurePrefab);
             }
 
-            // A new lambda is attached on every enable and never removed, so repeated enables
-            // stack handlers that each repaint the ghost.
-            netIsValidPlacement.OnValueChanged += (oldVal, newVal) => placementSystem.UpdateGhostMaterial(newVal);
+            // Attached on every enable and removed in OnDisable.
+            netIsValidPlacement.OnValueChanged += OnValidPlacementChanged;
         }
+
+        private void OnValidPlacementChanged(bool oldVal, bool newVal) => placementSystem.UpdateGhostMaterial(newVal);
 
         private void OnDisable()
         {
@@ -147,6 +148,7 @@ namespace ZenleVia.PlanetFactory
 
             placementSystem?.ClearGhost();
             placementSystem?.Clear();
+            netIsValidPlacement.OnValueChanged -= OnValidPlacementChanged;
 
             if (InputManager.Instance)
             {

@@ -9,6 +9,8 @@ namespace ZenleVia.PlanetFactory
     {
         [SerializeField] private TooltipInfoUI tooltipUI;
 
+        private NetworkPlayer localPlayer;
+
         private void OnEnable()
         {
             // Subscribing on enable and unsubscribing on disable stops PlayerManager from calling
@@ -19,12 +21,19 @@ namespace ZenleVia.PlanetFactory
         private void OnDisable()
         {
             PlayerManager.Instance.OnLocalPlayerReady -= OnLocalPlayerReady;
+
+            // The action stack's handlers go too; the ready event adds them again on enable.
+            if (localPlayer != null && localPlayer.ActionStack != null)
+            {
+                localPlayer.ActionStack.OnActionBegun -= OnActionBegun;
+                localPlayer.ActionStack.OnActionInterrupted -= OnActionInterrupted;
+                localPlayer.ActionStack.OnActionPopped -= OnActionPopped;
+            }
         }
 
         private void OnLocalPlayerReady(NetworkPlayer localPlayer)
         {
-            // Subscriptions to the action stack are never removed here, so a second ready event
-            // would add duplicate handlers.
+            this.localPlayer = localPlayer;
             localPlayer.ActionStack.OnActionBegun += OnActionBegun;
             localPlayer.ActionStack.OnActionInterrupted += OnActionInterrupted;
             localPlayer.ActionStack.OnActionPopped += OnActionPopped;

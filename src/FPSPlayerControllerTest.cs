@@ -127,7 +127,8 @@ namespace ZenleVia.PlanetFactory
 
         private void Jump()
         {
-            rb.AddForce(GetGravityDirection() * -jumpForce, ForceMode.Impulse);
+            // GetGravityDirection points away from the planet centre, so the jump goes along it.
+            rb.AddForce(GetGravityDirection() * jumpForce, ForceMode.Impulse);
         }
 
         // -------------------

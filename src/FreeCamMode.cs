@@ -45,7 +45,7 @@ namespace ZenleVia.PlanetFactory
 			if (mgr.TargetTransform != null)
 			{
 				// With a target, the offset is relative to it; without one it is simply the world
-				// position, so LateUpdate's reapply step is skipped.
+				// position, which LateUpdate applies as it is.
 				relativeOffset = mgr.transform.position - mgr.TargetTransform.position;
 			}
 			else
@@ -83,6 +83,10 @@ namespace ZenleVia.PlanetFactory
 			if (mgr.TargetTransform != null)
 			{
 				mgr.transform.position = mgr.TargetTransform.position + relativeOffset;
+			}
+			else
+			{
+				mgr.transform.position = relativeOffset;
 			}
 		}
 

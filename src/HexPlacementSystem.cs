@@ -167,6 +167,8 @@ namespace ZenleVia.PlanetFactory
 			}
 
 			HoveredTile = tile;
+			// A rotation made while no tile was hovered is wrapped onto this tile's neighbours.
+			CurrentRotationIndex = CurrentRotationIndex;
 
 			if (ghost == null)
 			{

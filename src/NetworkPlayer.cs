@@ -31,13 +31,20 @@ namespace ZenleVia.PlanetFactory
 
         private void InitializePlayerWhenReady()
         {
-            // The server always initializes on the first rebuild; a non-owner client stays
-            // subscribed and never initializes here.
-            if (IsServer || (IsOwner && PlayerManager.Instance.PlayerLookup.ContainsKey(OwnerClientId)))
+            // The server always initializes on the first rebuild; a client, owner or not, once the
+            // lookup holds the owner.
+            if (IsServer || PlayerManager.Instance.PlayerLookup.ContainsKey(OwnerClientId))
             {
                 InitializePlayer();
                 PlayerManager.Instance.OnPlayerLookupRebuilt -= InitializePlayerWhenReady;
             }
+        }
+
+        public override void OnNetworkDespawn()
+        {
+            base.OnNetworkDespawn();
+            // A player despawned while still waiting stops waiting.
+            PlayerManager.Instance.OnPlayerLookupRebuilt -= InitializePlayerWhenReady;
         }
 
         private void InitializePlayer()

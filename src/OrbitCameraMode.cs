@@ -77,6 +77,9 @@ namespace ZenleVia.PlanetFactory
             InputManager.Instance.UnregisterActionCallback("HoldRoll", OnSetRoll, InputActionPhase.Canceled);
             InputManager.Instance.UnregisterActionCallback("MouseRoll", OnMouseRoll, InputActionPhase.Performed);
             InputManager.Instance.UnregisterActionCallback("Zoom", OnZoom, InputActionPhase.Performed);
+            // The roll button's release is not heard while interrupted, so the roll ends here.
+            isRolling = false;
+            Cursor.visible = true;
 
             // Save state
             savedInitialOffset = initialOffset;

@@ -37,11 +37,14 @@ namespace ZenleVia.PlanetFactory
         }
 
         /// <summary>
-        /// The position is pushed every frame because the planet can move. This runs before
-        /// InitializeComponent and would fail while planet is null.
+        /// The position is pushed every frame because the planet can move, once
+        /// InitializeComponent has given the planet.
         /// </summary>
         private void Update()
         {
+            if (planet == null)
+                return;
+
             // Keep shader centered on planet
             Vector3 planetPos = planet.transform.position;
 

@@ -28,6 +28,8 @@ namespace ZenleVia.PlanetFactory
             // Initialization is skipped only when the instance still exists; if it was destroyed,
             // loading runs again.
             if (isInitialized && popupInstance != null) return;
+            // After a successful load whose instance was destroyed, a new load is started.
+            if (isInitialized) initializationTask = null;
 
             // Callers that arrive while a load is in progress await the same task, so only one
             // prefab is instantiated.

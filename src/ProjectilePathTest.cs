@@ -28,9 +28,11 @@ namespace ZenleVia.PlanetFactory
 
         private void Update()
         {
-            // The null check protects only this call. The next two lines still assume Start
-            // created a path.
-            projectilePath?.UpdatePath();
+            // Nothing to update when Start created no path.
+            if (projectilePath == null)
+                return;
+
+            projectilePath.UpdatePath();
             // These calls are cheap when nothing changed, because they return early on equal
             // values.
             projectilePath.WithSubdivisions(subdivisions);

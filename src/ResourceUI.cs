@@ -51,6 +51,10 @@ namespace ZenleVia.PlanetFactory
             // of duplicating it.
             Setup();
 
+            // A previous player's handlers are removed before the new player's are added.
+            if (playerResources != null) playerResources.OnResourcesChanged -= OnResourcesChanged;
+            if (playerEnergy != null) playerEnergy.OnEnergyChanged -= UpdateEnergyUI;
+
             playerResources = player.PlayerResources;
             playerEnergy = player.PlayerPlanet.EnergyManager;
 
@@ -64,6 +68,16 @@ namespace ZenleVia.PlanetFactory
             UpdateEnergyUI(0, 0);
 
             energyCounter.SetTooltipData(new SimpleTooltipData("Energy", "Your current net energy production. If this value is negative, your planet is consuming more energy than it produces, which may lead to machines shutting down if it reaches zero."));
+        }
+
+        /// <summary>
+        /// Stops the player and the manager from calling into a destroyed UI.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (playerResources != null) playerResources.OnResourcesChanged -= OnResourcesChanged;
+            if (playerEnergy != null) playerEnergy.OnEnergyChanged -= UpdateEnergyUI;
+            if (PlayerManager.Instance != null) PlayerManager.Instance.OnLocalPlayerReady -= OnLocalPlayerReady;
         }
 
         /// <summary>

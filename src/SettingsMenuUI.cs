@@ -189,7 +189,8 @@ namespace ZenleVia.PlanetFactory
                 if (savedResolutionIndex >= 0 && savedResolutionIndex < resolutions.Length)
                 {
                     var savedResolution = resolutions[savedResolutionIndex];
-                    Screen.SetResolution(savedResolution.width, savedResolution.height, Screen.fullScreen);
+                    // The toggle holds the restored choice; Screen.fullScreen changes only next frame.
+                    Screen.SetResolution(savedResolution.width, savedResolution.height, fullscreenToggle.isOn);
                     resolutionDropdown.value = savedResolutionIndex;
                 }
             }

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace ZenleVia.PlanetFactory
 {
     /// <summary>
-    /// Turns the directional light so it shines from the sun position toward the camera, keeping
+    /// Turns the directional light so it shines from the camera toward the sun position, keeping
     /// the viewed side lit.
     /// </summary>
     public class SunLightFollow : MonoBehaviour
@@ -24,7 +24,7 @@ namespace ZenleVia.PlanetFactory
             // Nothing happens when no CameraManager existed at Start.
             if (cameraManager == null) return;
 
-            Vector3 lightDir = cameraManager.TargetCamera.transform.position - sunPosition;
+            Vector3 lightDir = sunPosition - cameraManager.TargetCamera.transform.position;
             transform.rotation = Quaternion.LookRotation(lightDir.normalized);
         }
     }

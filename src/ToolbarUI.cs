@@ -11,8 +11,8 @@ namespace ZenleVia.PlanetFactory
 {
     /// <summary>
     /// Shows one button set per mode: default, build or attack. The default set is rebuilt each
-    /// time the local player is ready. The build and attack sets are built on first entry and
-    /// reused after that.
+    /// time the local player is ready. The build and attack sets are built on their first entry
+    /// after that and reused until the next time.
     /// </summary>
     public class ToolbarUI : MonoBehaviour
     {
@@ -55,6 +55,10 @@ namespace ZenleVia.PlanetFactory
             ClearChildren();
             buttonMap.Clear();
             defaultButtons.Clear();
+            // ClearChildren destroys the mode buttons too, so each set is built again on its next
+            // entry.
+            buildModeButtons.Clear();
+            attackModeButtons.Clear();
 
             UnregisterAllActions();
 
@@ -219,6 +223,9 @@ namespace ZenleVia.PlanetFactory
 
         private void OnLocalPlayerReady(NetworkPlayer player)
         {
+            if (localPlayer != null && localPlayer.ActionStack != null)
+                localPlayer.ActionStack.OnActionBegun -= HandleActionBegun;
+
             localPlayer = player;
             exitModeAction = player.ActionStack.PopAction;
 

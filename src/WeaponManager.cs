@@ -33,8 +33,9 @@ namespace ZenleVia.PlanetFactory
         }
 
         /// <summary>
-        /// Keyed by attack id. On the server the attack coroutine adds and removes entries; on a
-        /// host, ClientDestroyVisual reads the same entry, so the order of the hit RPC and the
+        /// Keyed by attack id. On the server the attack coroutine adds and removes entries; a
+        /// client adds one with the visual and ClientDestroyVisual removes it. On a host,
+        /// ClientDestroyVisual reads the server's entry, so the order of the hit RPC and the
         /// server's own removal matters.
         /// </summary>
         private readonly Dictionary<ulong, OngoingAttack> ongoingAttacks = new();
@@ -363,7 +364,7 @@ namespace ZenleVia.PlanetFactory
         }
 
         /// <summary>
-        /// Indexes ongoingAttacks by attackId, which throws where no entry exists for that id.
+        /// Reads the ongoingAttacks entry that RunVisualClientRpc or the server made with the visual.
         /// </summary>
         private void ClientDestroyVisual(ulong attackId)
         {
@@ -428,6 +429,9 @@ namespace ZenleVia.PlanetFactory
 
             // Registered only after both tiles resolve, so failed lookups leave no stale key.
             attackVisuals.Add(args.AttackId, projectileGO); //Track for cleanup later
+            // A client keeps the attack as well, for ClientDestroyVisual; on a host the server's
+            // own entry stands.
+            ongoingAttacks.TryAdd(args.AttackId, new OngoingAttack { args = args, weaponData = weaponData });
             ProjectilePath pPath = new ProjectilePath(sourcePlanet, sourceTile, targetPlanet, targetTile)
                 .WithSubdivisions(15)
                 .WithArcHeight(7.5f);
@@ -443,6 +447,8 @@ namespace ZenleVia.PlanetFactory
         [Rpc(SendTo.ClientsAndHost)]
         private void OnAttackCancelledClientRpc(AttackArguments args)
         {
+            if (ongoingAttacks.TryGetValue(args.AttackId, out OngoingAttack attack))
+                attack.isCancelled = true;
             ClientDestroyVisual(args.AttackId);
         }
         #endregion
@@ -463,8 +469,15 @@ namespace ZenleVia.PlanetFactory
                 return;
             }
 
-            // First() throws if no username matches, ignoring case.
-            ulong targetClientId = PlayerManager.Instance.GetAllPlayerInfo().First(p => p.Username.ToString().Equals(targetPlayerName, System.StringComparison.OrdinalIgnoreCase)).ClientId;
+            // Usernames match ignoring case.
+            PlayerInfo? targetPlayer = PlayerManager.Instance.GetPlayerInfoByName(targetPlayerName);
+            if (targetPlayer == null)
+            {
+                response($"Player '{targetPlayerName}' not found.", false);
+                return;
+            }
+
+            ulong targetClientId = targetPlayer.Value.ClientId;
             NetworkPlanet targetPlanet = PlayerManager.Instance.GetPlayerPlanet(targetClientId);
             if (targetPlanet == null)
             {
@@ -474,12 +487,13 @@ namespace ZenleVia.PlanetFactory
 
             // Restored right after the call. This works because RequestAttack runs its checks
             // synchronously.
+            bool bypassBefore = bypassValidation;
             bypassValidation = true;
 
             var result = RequestAttack(NetworkManager.Singleton.LocalClientId, weapon.ItemID, targetPlanet, targetTileId, out var attackUpdate);
             response(result.Message, result.IsSuccess);
 
-            bypassValidation = false;
+            bypassValidation = bypassBefore;
         }
 
         [ConsoleCommand("weaponmanager_toggle_bypass_validation", "Toggles bypassing attack validation for testing purposes.", Flags = CommandFlags.Local)]

@@ -105,6 +105,9 @@ namespace ZenleVia.PlanetFactory.obs
             // is near zero. The camera's flattened backward direction is used instead.
             if (direction.sqrMagnitude < 0.0001f)
                 direction = Vector3.ProjectOnPlane(-transform.forward, Vector3.up).normalized;
+            // Facing straight down or up, that is zero as well.
+            if (direction.sqrMagnitude < 0.0001f)
+                direction = Vector3.back;
 
             // With the default settings, min 1, max 100 and a distance of 50.5 give zoom01 = 0.5.
             // The ease curve gives 0.5, so the offset is 0.5 + 0.5 * 5 = 3.
@@ -185,11 +188,10 @@ namespace ZenleVia.PlanetFactory.obs
             targetDistance = Mathf.Clamp(maxDimension, minDistance, maxDistance);
 
             Vector3 dir = -transform.forward;
-            // Placed before the y is zeroed. A camera facing straight down or up still ends up
-            // with a zero vector after flattening.
+            dir.y = 0f;
+            // Checked after flattening, so a camera facing straight down or up falls back too.
             if (dir.sqrMagnitude < 0.0001f)
                 dir = Vector3.back;
-            dir.y = 0f;
             dir.Normalize();
 
             float zoom01 = Mathf.InverseLerp(minDistance, maxDistance, targetDistance);

@@ -56,6 +56,8 @@ namespace ZenleVia.PlanetFactory.Tests
         public void AHeldPrimaryActionPlacesTheSelectedStructureAfterDeliveryAndChargesItsCost()
         {
             HexTile tile = AimAFactoryAtAFreeTile();
+            // Turned back while pointing at no tile, it faces the tile's last neighbour once it points at one again.
+            GameHarness.Run("mouse 1800 300", "key <Keyboard>/leftShift+<Keyboard>/r", GameHarness.Aim(tile.WorldPosition));
 
             GameHarness.Run("key <Mouse>/leftButton 0.2", "wait 0.5");
             Assert.False(tile.HasContent);
@@ -67,7 +69,8 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.True(tile.GetFirstContentOfType(out PendingStructureProxy _));
 
             GameHarness.Run("wait 5");
-            Assert.True(tile.GetFirstContentOfType(out ProcessingFactory _));
+            Assert.True(tile.GetFirstContentOfType(out ProcessingFactory factory));
+            Assert.Equal(tile.Neighbors.Count - 1, factory.FacingNeighborIndex);
             Assert.False(tile.GetFirstContentOfType(out PendingStructureProxy _));
         }
 

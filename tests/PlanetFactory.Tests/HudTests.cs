@@ -113,6 +113,8 @@ namespace ZenleVia.PlanetFactory.Tests
             GameHarness.Run("key <Keyboard>/d 1", "wait 1");
             Assert.True(Vector3.Distance(start, CameraTransform.position) > 3f);
             Assert.Equal(10f, Distance(), 1);
+            // The sun's light follows, shining from the camera toward the sun position at the origin.
+            Assert.True(Vector3.Dot(Object.FindFirstObjectByType<Light>().transform.forward, -CameraTransform.position.normalized) > 0.99f);
 
             GameHarness.Run("scroll 1", "wait 1");
             Assert.Equal(8f, Distance(), 0);
