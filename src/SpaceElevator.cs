@@ -86,6 +86,15 @@ namespace ZenleVia.PlanetFactory
             if (!playerResources.CanFitResource(incomingStack.itemID, 1))
                 return incomingStack;
 
+            // What the buffer and the lifts already hold of this item will need storage room too;
+            // each transfer below adds to it.
+            int pending = 0;
+            for (int k = 0; k < processingBuffer.Length; k++)
+            {
+                if (processingBuffer[k].itemID == incomingStack.itemID) pending += processingBuffer[k].quantity;
+                if (activeProcessing[k].itemID == incomingStack.itemID) pending += activeProcessing[k].quantity;
+            }
+
             for (int i = 0; i < processingBuffer.Length; i++)
             {
                 ref ItemStack slot = ref processingBuffer[i];
@@ -95,15 +104,6 @@ namespace ZenleVia.PlanetFactory
 
                 // Space left in this slot under the item's max stack size, never negative.
                 int spaceInSlot = slot.IsEmpty ? incomingItemData.MaxStackSize : Mathf.Max(0, incomingItemData.MaxStackSize - slot.quantity);
-
-                // What the buffer and the lifts already hold of this item, earlier transfers of
-                // this call included, will need storage room too.
-                int pending = 0;
-                for (int k = 0; k < processingBuffer.Length; k++)
-                {
-                    if (processingBuffer[k].itemID == incomingStack.itemID) pending += processingBuffer[k].quantity;
-                    if (activeProcessing[k].itemID == incomingStack.itemID) pending += activeProcessing[k].quantity;
-                }
 
                 int spaceInStorage = 0;
                 // Scans down from the full quantity to the largest amount storage can take.
@@ -125,6 +125,7 @@ namespace ZenleVia.PlanetFactory
                     slot = slot.IsEmpty ? new ItemStack(incomingStack.itemID, toTransfer) : new ItemStack(slot.itemID, slot.quantity + toTransfer);
 
                     incomingStack.quantity -= toTransfer;
+                    pending += toTransfer;
 
                     if (incomingStack.quantity <= 0)
                         return ItemStack.Empty();
