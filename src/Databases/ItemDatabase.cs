@@ -8,8 +8,11 @@ using UnityEngine.AddressableAssets;
 
 namespace ZenleVia.PlanetFactory.Databases
 {
+    /// <summary>
+    /// Database of items keyed by ItemID, plus name and ID maps built after load.
+    /// </summary>
     [CreateAssetMenu(fileName = "new ItemDatabase", menuName = "PlanetFactory/Databases/Items/ItemDatabase")]
-    public partial class ItemDatabase : Database<ItemDatabase, ItemID, ItemData, ItemDefinition>
+    public class ItemDatabase : Database<ItemDatabase, ItemID, ItemData, ItemDefinition>
     {
         [SerializeField]
         private List<AssetReferenceT<ItemSubDatabase>> subDatabases;

@@ -5,8 +5,11 @@ using UnityEngine.UIElements;
 
 namespace ZenleVia.PlanetFactory.Databases
 {
+    /// <summary>
+    /// Network-serializable item ID. Value 0 is reserved as invalid and marks empty stacks.
+    /// </summary>
     [Serializable]
-    public partial struct ItemID : INetworkSerializable, IEquatable<ItemID>
+    public struct ItemID : INetworkSerializable, IEquatable<ItemID>
     {
         /// <summary>
         /// Zero means "no item", so default(ItemID) is always invalid.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace ZenleVia.PlanetFactory.Databases
 {
@@ -7,9 +8,10 @@ namespace ZenleVia.PlanetFactory.Databases
     /// They use the derived class of <see cref="DatabaseValueWrapper{TItemData}"/>.
     /// They will stay saved in the project. They will be referenced in the main <see cref="ItemDatabase"/>. Those are the
     /// files that will actually load in game to grab necessary data.
+    /// Concrete non-generic subclass, so Unity can create this sub-database as an asset.
     /// </summary>
     [CreateAssetMenu(fileName = "ItemSubDatabase", menuName = "PlanetFactory/Databases/Items/ItemSubDatabase")]
-    public partial class ItemSubDatabase : SubDatabase<ItemData, ItemDefinition>
+    public class ItemSubDatabase : SubDatabase<ItemData, ItemDefinition>
     {
 
     }
