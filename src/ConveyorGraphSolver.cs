@@ -58,17 +58,17 @@ namespace ZenleVia.PlanetFactory
                     // Solve Inputs
                     foreach (var neighbor in belt.OriginTile.Neighbors)
                     {
-                        foreach (var obj in neighbor.NetworkContents)
+                        foreach (var content in neighbor.NetworkContents)
                         {
-                            if (obj is IItemProvider provider && provider.OutputTiles.Contains(belt.OriginTile))
+                            if (content is IItemProvider provider && provider.OutputTiles.Contains(belt.OriginTile))
                             {
                                 belt.AddInput(((MonoBehaviour)provider).transform.position, provider);
                             }
-                            else if (obj is ProceduralConveyor other && other.FacingNeighborIndex >= 0 &&
+                            else if (content is ProceduralConveyor other && other.FacingNeighborIndex >= 0 &&
                                      other.FacingNeighborIndex < other.OriginTile.Neighbors.Count &&
                                      other.OriginTile.Neighbors[other.FacingNeighborIndex] == belt.OriginTile)
                             {
-                                belt.AddInput(((MonoBehaviour)other).transform.position, null);
+                                belt.AddInput(other.transform.position, null);
                             }
                         }
                     }

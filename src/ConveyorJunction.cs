@@ -97,7 +97,7 @@ namespace ZenleVia.PlanetFactory
             {
                 // Points at the neighbor opposite the rotation direction. Example: count 6,
                 // rotation 1 gives index 4.
-                int inStartOffset = ((rotationIndex + (count / 2)) % count);
+                int inputBaseIndex = ((rotationIndex + (count / 2)) % count);
                 // Centers the inputs on the opposite neighbor the same way the outputs are
                 // centered.
                 int half = -((actualInputs - 1) / 2);
@@ -108,7 +108,7 @@ namespace ZenleVia.PlanetFactory
 
                 for (int i = 0; i < maxAttempts && addedInputs < actualInputs; i++)
                 {
-                    int inIdx = (((inStartOffset + half + i) % count) + count) % count;
+                    int inIdx = (((inputBaseIndex + half + i) % count) + count) % count;
                     if (!takenIndices.Contains(inIdx))
                     {
                         inputs.Add(tile.Neighbors[inIdx]);

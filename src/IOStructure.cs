@@ -107,8 +107,8 @@ namespace ZenleVia.PlanetFactory {
       outputTiles.Clear();
 
       // Reconstruct from synchronized IDs
-      NetworkPlanet hs = OriginTile.Planet;
-      if (hs == null) {
+      NetworkPlanet planet = OriginTile.Planet;
+      if (planet == null) {
         Debug.LogError($"Parent tile's planet is null during late join reconstruction for {ID}.");
         return;
       }
@@ -116,7 +116,7 @@ namespace ZenleVia.PlanetFactory {
       // IDs that cannot be resolved are skipped with a warning, so the lists can end up shorter
       // than the synchronized ID lists.
       foreach (int id in netInputTileIDs) {
-        HexTile tile = hs.HexSphere.GetTile(id);
+        HexTile tile = planet.HexSphere.GetTile(id);
         if (tile != null) {
           inputTiles.Add(tile);
         } else {
@@ -125,7 +125,7 @@ namespace ZenleVia.PlanetFactory {
       }
 
       foreach (int id in netOutputTileIDs) {
-        HexTile tile = hs.HexSphere.GetTile(id);
+        HexTile tile = planet.HexSphere.GetTile(id);
         if (tile != null) {
           outputTiles.Add(tile);
         } else {

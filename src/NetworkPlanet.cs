@@ -108,12 +108,11 @@ namespace ZenleVia.PlanetFactory
         
         private IPlanetComponent[] CreateRuntimeComponents()
         {
-            var components = new IPlanetComponent[]
+            return new IPlanetComponent[]
             {
                 new PlanetStateSystem(netTileStates),
                 new PlanetResourceGenerator(resourceConfigs)
             };
-            return components;
         }
 
         protected override void OnNetworkPostSpawn()

@@ -90,10 +90,9 @@ namespace ZenleVia.PlanetFactory
             // the scale out from the new origin's footprint.
             Footprint = null;
             float scale = GetScaleForTile(OriginTile).x;
-            var footprint = ctx.Footprint;
             // The footprint is copied to an array so the lazy GetFootprintTiles sequence is not
             // walked again on every read.
-            Footprint = footprint.ToArray();
+            Footprint = ctx.Footprint.ToArray();
 
             transform.localPosition = ctx.Tile.LocalPosition;
             ScaleToTile(scale);
@@ -120,22 +119,22 @@ namespace ZenleVia.PlanetFactory
         }
 
         [Rpc(SendTo.NotServer)]
-        private void SetParentClientRpc(int tileID, ulong ownerID, Vector3 localPosition, Quaternion localRotation, float scale)
+        private void SetParentClientRpc(int tileID, ulong planetId, Vector3 localPosition, Quaternion localRotation, float scale)
         {
             if (IsServer) return;
-            StartCoroutine(WaitAndSetParent(tileID, ownerID, localPosition, localRotation, scale));
+            StartCoroutine(WaitAndSetParent(tileID, planetId, localPosition, localRotation, scale));
         }
 
         /// <summary>
         /// Polls once per frame until the planet object has spawned and its tile list is long
         /// enough to hold tileID. It stops if this component is destroyed while waiting.
         /// </summary>
-        private IEnumerator WaitAndSetParent(int tileID, ulong ownerID, Vector3 localPosition, Quaternion localRotation, float scale)
+        private IEnumerator WaitAndSetParent(int tileID, ulong planetId, Vector3 localPosition, Quaternion localRotation, float scale)
         {
             NetworkPlanet planet;
             do
             {
-                planet = NetworkManager.Singleton.SpawnManager.SpawnedObjects.TryGetValue(ownerID, out var obj) ? obj.GetComponent<NetworkPlanet>() : null;
+                planet = NetworkManager.Singleton.SpawnManager.SpawnedObjects.TryGetValue(planetId, out var planetObject) ? planetObject.GetComponent<NetworkPlanet>() : null;
                 if(this == null)
                     yield break;
                 

@@ -247,8 +247,8 @@ namespace ZenleVia.PlanetFactory
 				int removeIndex = -1;
 				for (int j = 0; j < state.ContentRefs.Length; j++)
 				{
-					if (state.ContentRefs[j].TryGet(out var obj) &&
-						obj == ((NetworkBehaviour)content).NetworkObject)
+					if (state.ContentRefs[j].TryGet(out var referencedObject) &&
+						referencedObject == ((NetworkBehaviour)content).NetworkObject)
 					{
 						removeIndex = j;
 						break;

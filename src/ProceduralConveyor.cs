@@ -293,8 +293,7 @@ namespace ZenleVia.PlanetFactory
                 {
                     // Transform the neighbor world position into local space and normalize it
                     Vector3 worldNeighborPos = OriginTile.Neighbors[FacingNeighborIndex].WorldPosition;
-                    Vector3 localNeighborPos = transform.InverseTransformPoint(worldNeighborPos).normalized;
-                    end = localNeighborPos;
+                    end = transform.InverseTransformPoint(worldNeighborPos).normalized;
                 }
                 else
                 {
@@ -391,9 +390,9 @@ namespace ZenleVia.PlanetFactory
             else
             {
                 // 1. All incoming sources converge at the middle pivot
-                foreach (var worldSrc in incomingLocalSources)
+                foreach (var localSrc in incomingLocalSources)
                 {
-                    AddBox(worldSrc, mid, verts, tris, uvs);
+                    AddBox(localSrc, mid, verts, tris, uvs);
                 }
 
                 // 2. Middle pivot goes to ANY valid output offset

@@ -13,11 +13,11 @@ namespace ZenleVia.PlanetFactory
 		/// </summary>
 		public override int InputTileCount => 0;
 
-		private Recipe? tmpRecipe;
+		private Recipe? resourceRecipe;
 
 		protected override bool IsOnValidTile()
 		{
-			return tmpRecipe != null;
+			return resourceRecipe != null;
 		}
 
 		/// <summary>
@@ -25,7 +25,7 @@ namespace ZenleVia.PlanetFactory
 		/// </summary>
 		protected override Recipe? DetermineNextRecipe()
 		{
-			return tmpRecipe;
+			return resourceRecipe;
 		}
 
 		protected override void OnPlaced(IOPlacementContext ctx)
@@ -54,7 +54,7 @@ namespace ZenleVia.PlanetFactory
 				baseProductionTime = 1.0f * resource.Richness,
 			};
 
-			tmpRecipe = recipe;
+			resourceRecipe = recipe;
 		}
 	}
 }

@@ -190,19 +190,19 @@ namespace ZenleVia.PlanetFactory
 
                     if (processingProgress[i] >= processingTime)
                     {
-                        int spaceInStorage = 0;
+                        int notAdded = 0;
                         // The out value is pushed back into the buffer when positive; what the
                         // buffer does not take either stays on the lift, which waits at the top
                         // and tries again next frame.
-                        if (playerResources.AddResource(activeProcessing[i].itemID, activeProcessing[i].quantity, out spaceInStorage))
+                        if (playerResources.AddResource(activeProcessing[i].itemID, activeProcessing[i].quantity, out notAdded))
                         {
-                            if (spaceInStorage > 0)
-                                spaceInStorage = PushItem(new ItemStack(activeProcessing[i].itemID, spaceInStorage)).quantity;
+                            if (notAdded > 0)
+                                notAdded = PushItem(new ItemStack(activeProcessing[i].itemID, notAdded)).quantity;
                         }
 
-                        if (spaceInStorage > 0)
+                        if (notAdded > 0)
                         {
-                            activeProcessing[i].quantity = spaceInStorage;
+                            activeProcessing[i].quantity = notAdded;
                         }
                         else
                         {

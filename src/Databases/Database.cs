@@ -189,21 +189,21 @@ namespace ZenleVia.PlanetFactory.Databases
 
             // Sub-databases load in parallel. The loop below still walks them in reference order,
             // so for a duplicate key the earlier sub-database's entry wins.
-            var loadedSubDbs = await Task.WhenAll(subDbTasks);
+            await Task.WhenAll(subDbTasks);
 
-            foreach (var loadedDb in subDbTasks)
+            foreach (var subDbTask in subDbTasks)
             {
                 // A sub-database that loads as null contributes nothing.
-                if (loadedDb.Result == null)
+                if (subDbTask.Result == null)
                     continue;
 
-                foreach (var fertilizer in loadedDb.Result.Entries)
+                foreach (var entry in subDbTask.Result.Entries)
                 {
-                    TKey key = GetKeyFromValue(fertilizer);
+                    TKey key = GetKeyFromValue(entry);
 
                     if (!lookup.ContainsKey(key))
                     {
-                        lookup.Add(key, fertilizer);
+                        lookup.Add(key, entry);
                     }
                     else
                     {

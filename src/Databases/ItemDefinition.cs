@@ -22,6 +22,6 @@ namespace ZenleVia.PlanetFactory.Databases
         /// <summary>
         /// Gives 0, the invalid id, when no data is assigned.
         /// </summary>
-        public ItemID ItemID => (itemData ?? null)?.ItemID ?? 0;
+        public ItemID ItemID => itemData?.ItemID ?? 0;
     }
 }

@@ -42,7 +42,7 @@ namespace ZenleVia.PlanetFactory.Databases
         {
             // Keys are collected first because removing from a dictionary while enumerating it
             // throws.
-            List<ItemID[]>noKeyRecipes = new List<ItemID[]>();
+            List<ItemID[]>invalidRecipeKeys = new List<ItemID[]>();
 
             foreach (var recipePair in lookup)
             {
@@ -51,17 +51,17 @@ namespace ZenleVia.PlanetFactory.Databases
                 if (recipe.inputItems == null || recipe.inputItems.Length == 0)
                 {
                     DLogger.LogDevError($"RecipeDefinition '{recipe}' has no input items defined.");
-                    noKeyRecipes.Add(GetKeyFromValue(recipe));
+                    invalidRecipeKeys.Add(GetKeyFromValue(recipe));
                 }
 
                 if (recipe.outputItem.itemID == ItemID.INVALID_ID)
                 {
                     DLogger.LogDevError($"RecipeDefinition '{recipe}' has an invalid output item defined.");
-                    noKeyRecipes.Add(GetKeyFromValue(recipe));
+                    invalidRecipeKeys.Add(GetKeyFromValue(recipe));
                 }
             }
 
-            foreach (var key in noKeyRecipes)
+            foreach (var key in invalidRecipeKeys)
             {
                 lookup.Remove(key);
             }

@@ -82,8 +82,7 @@ namespace ZenleVia.PlanetFactory.Databases
 
             if (resourcesOfType.Count > 0)
             {
-                var randomResource = resourcesOfType.PickRandom();
-                return randomResource;
+                return resourcesOfType.PickRandom();
             }
 
             return null;

@@ -19,7 +19,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
             public List<(BiomeDefinition biome, float score)> Scores = new();
         }
 
-        // Fully corrected percentage-based biome assignment
+        // Percentage-based biome assignment
         public static void AssignBiomesWithPercentages(
             List<TileData> tiles,
             BiomeEntry[] biomes,

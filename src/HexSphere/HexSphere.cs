@@ -103,25 +103,25 @@ namespace ZenleVia.PlanetFactory.HexSphere
             Rng = rng;
 
             // Generate shared random noise offsets
-            var offset = new Vector3(
+            var heightOffset = new Vector3(
                 rng.Next(-10000, 10000),
                 rng.Next(-10000, 10000),
                 rng.Next(-10000, 10000)
             );
             // The three offsets are drawn in a fixed order (height, temperature, moisture);
             // reordering these draws changes every generated planet for a given seed.
-            var offset2 = new Vector3(
+            var temperatureOffset = new Vector3(
                 rng.Next(-10000, 10000),
                 rng.Next(-10000, 10000),
                 rng.Next(-10000, 10000)
             );
-            var offset3 = new Vector3(
+            var moistureOffset = new Vector3(
                 rng.Next(-10000, 10000),
                 rng.Next(-10000, 10000),
                 rng.Next(-10000, 10000)
             );
 
-            var noiseOffsets = (offset, offset2, offset3);
+            var noiseOffsets = (heightOffset, temperatureOffset, moistureOffset);
 
             chunksParent = new GameObject("Chunks").transform;
             chunksParent.SetParent(transform, false);
@@ -262,17 +262,17 @@ namespace ZenleVia.PlanetFactory.HexSphere
         }
 
 
-        private void PrepareTilesForGeneration((Vector3 offset, Vector3 offset2, Vector3 offset3) noiseOffsets)
+        private void PrepareTilesForGeneration((Vector3 heightOffset, Vector3 temperatureOffset, Vector3 moistureOffset) noiseOffsets)
         {
             // Sample noise maps
             var heightNoise = noiseProfile.HeightNoise;
             // The noise settings come from the profile's properties, and the offsets are assigned
             // to those returned values.
-            heightNoise.offset = noiseOffsets.offset;
+            heightNoise.offset = noiseOffsets.heightOffset;
             var temperatureNoise = noiseProfile.TemperatureNoise;
-            temperatureNoise.offset = noiseOffsets.offset2;
+            temperatureNoise.offset = noiseOffsets.temperatureOffset;
             var moistureNoise = noiseProfile.MoistureNoise;
-            moistureNoise.offset = noiseOffsets.offset3;
+            moistureNoise.offset = noiseOffsets.moistureOffset;
 
             // The largest upper height bound over all biomes, never below 1; throws if biomes is
             // empty.
@@ -387,10 +387,10 @@ namespace ZenleVia.PlanetFactory.HexSphere
             var normal = center.normalized;
 
             var neighbors = GetNeighbors(tile, 1);
-            var fallback = neighbors.FirstOrDefault(n => n != null);
-            if (fallback == null) return Array.Empty<HexTile>();
+            var referenceNeighbor = neighbors.FirstOrDefault(n => n != null);
+            if (referenceNeighbor == null) return Array.Empty<HexTile>();
 
-            var refDir = Vector3.ProjectOnPlane(fallback.Data.CenterPosition - center, normal).normalized;
+            var refDir = Vector3.ProjectOnPlane(referenceNeighbor.Data.CenterPosition - center, normal).normalized;
 
             return neighbors.OrderBy(neighbor =>
             {
@@ -648,9 +648,9 @@ namespace ZenleVia.PlanetFactory.HexSphere
         private void AddTileGeometry(HexTile tile, List<Vector3> verts, List<Vector2> uvs, List<Vector3> normals,
             List<int> tris)
         {
-            Vector2 GetUV(Vector3 pj)
+            Vector2 GetUV(Vector3 point)
             {
-                return new Vector2(pj.x, pj.z) * 0.1f;
+                return new Vector2(point.x, point.z) * 0.1f;
             }
             // ---------------------------------------------------------
             // 1. TOP FACE (UP)

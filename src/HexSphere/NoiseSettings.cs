@@ -35,14 +35,14 @@ namespace ZenleVia.PlanetFactory.HexSphere
         /// Copies every field. A field added to this class must also be copied here, or profile
         /// copies will silently keep its default.
         /// </summary>
-        public NoiseSettings(NoiseSettings referene)
+        public NoiseSettings(NoiseSettings reference)
         {
-            this.scale = referene.scale;
-            this.octaves = referene.octaves;
-            this.lacunarity = referene.lacunarity;
-            this.persistence = referene.persistence;
-            this.strength = referene.strength;
-            this.offset = referene.offset;
+            this.scale = reference.scale;
+            this.octaves = reference.octaves;
+            this.lacunarity = reference.lacunarity;
+            this.persistence = reference.persistence;
+            this.strength = reference.strength;
+            this.offset = reference.offset;
         }
     }
 

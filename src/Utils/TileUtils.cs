@@ -34,9 +34,7 @@ namespace ZenleVia.PlanetFactory.Utils
             dir = (tile.Neighbors[index].WorldPosition - tile.WorldPosition);
             // Projecting onto the tile plane keeps the facing tangent to the surface.
             if (flattenY) dir = Vector3.ProjectOnPlane(dir, tile.Normal);
-            Quaternion rot = Quaternion.LookRotation(dir.normalized, tile.Normal);
-
-            return rot;
+            return Quaternion.LookRotation(dir.normalized, tile.Normal);
         }
 
         /// <summary>
@@ -66,10 +64,10 @@ namespace ZenleVia.PlanetFactory.Utils
             }
 
             Vector3 pointLocal = a + u * (b - a) + v * (c - a);
-            Transform plane = tile.Planet.transform;
-            Vector3 pointWorld = plane.TransformPoint(pointLocal);
+            Transform planetTransform = tile.Planet.transform;
+            Vector3 pointWorld = planetTransform.TransformPoint(pointLocal);
 
-            return plane.transform.InverseTransformPoint(pointWorld);
+            return planetTransform.InverseTransformPoint(pointWorld);
         }
     }
 }
