@@ -12,7 +12,7 @@ namespace ZenleVia.PlanetFactory.Databases
     {
         public void Clear()
         {
-            itemID = new ItemID(0);
+            itemID = ItemID.None;
             quantity = 0;
         }
 

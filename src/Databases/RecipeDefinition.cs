@@ -32,11 +32,11 @@ namespace ZenleVia.PlanetFactory.Databases
                     var itemDef = inputItems[i].itemDefinition;
                     // A missing item definition resolves to ItemID 0, the invalid ID, which
                     // ItemStack.IsEmpty treats as empty.
-                    ItemID id = itemDef != null ? itemDef.Value.ItemID : new ItemID(0);
+                    ItemID id = itemDef != null ? itemDef.Value.ItemID : ItemID.None;
                     resolvedInputs[i] = new ItemStack(id, inputItems[i].quantity);
                 }
 
-                ItemID outputId = outputItem != null ? outputItem.Value.ItemID : new ItemID(0);
+                ItemID outputId = outputItem != null ? outputItem.Value.ItemID : ItemID.None;
                 var outputStack = new ItemStack(outputId, outputQuantity);
 
                 return new Recipe(resolvedInputs, outputStack, baseProductionTime);

@@ -60,7 +60,7 @@ namespace ZenleVia.PlanetFactory.Databases
             /// Converts an inspector cost entry to an ItemStack. A missing definition gives ItemID
             /// 0, so the stack counts as empty.
             /// </summary>
-            static public implicit operator ItemStack(InputItemEntry entry) => new ItemStack(entry.itemDefinition != null ? entry.itemDefinition.Value.ItemID : new ItemID(0), entry.quantity);
+            static public implicit operator ItemStack(InputItemEntry entry) => new ItemStack(entry.itemDefinition != null ? entry.itemDefinition.Value.ItemID : ItemID.None, entry.quantity);
         }
 
         /// <summary>

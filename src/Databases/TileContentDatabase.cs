@@ -27,7 +27,7 @@ namespace ZenleVia.PlanetFactory.Databases
         /// <summary>
         /// A null value maps to ID 0, the invalid ID.
         /// </summary>
-        protected override TileContentID GetKeyFromValue(TileContentData value) => value?.ID ?? new TileContentID(0);
+        protected override TileContentID GetKeyFromValue(TileContentData value) => value?.ID ?? new TileContentID(TileContentID.INVALID_ID);
 
         /// <summary>
         /// The base load must finish first, because the name maps are built from the filled lookup.
@@ -82,7 +82,7 @@ namespace ZenleVia.PlanetFactory.Databases
         /// </summary>
         public void RegisterStructureData(TileContentData data)
         {
-            if (data == null || data.ID == new TileContentID(0))
+            if (data == null || data.ID == new TileContentID(TileContentID.INVALID_ID))
             {
                 DLogger.LogDevError("Attempted to register invalid StructureData.");
                 return;
