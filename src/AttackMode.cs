@@ -149,9 +149,9 @@ namespace ZenleVia.PlanetFactory
         {
             // TryGet fails when the referenced object is not spawned here; the previous
             // targetPlanet is then kept.
-            if (newRef.TryGet(out NetworkObject obj))
+            if (newRef.TryGet(out NetworkObject planetObject))
             {
-                targetPlanet = obj.GetComponent<NetworkPlanet>();
+                targetPlanet = planetObject.GetComponent<NetworkPlanet>();
             }
             else
             {
@@ -166,14 +166,14 @@ namespace ZenleVia.PlanetFactory
             if (rpcParams.Receive.SenderClientId != OwnerClientId)
                 return;
 
-            if (!planetRef.TryGet(out NetworkObject obj))
+            if (!planetRef.TryGet(out NetworkObject planetObject))
             {
                 return;
             }
 
             // Rejects references to spawned objects that are not planets, so targetPlanetRef
             // always names a planet.
-            if (!obj.TryGetComponent<NetworkPlanet>(out _))
+            if (!planetObject.TryGetComponent<NetworkPlanet>(out _))
                 return;
 
             targetPlanetRef.Value = planetRef;
@@ -250,7 +250,7 @@ namespace ZenleVia.PlanetFactory
             if (currentWeapon == null || targetPlanet == null)
                 return;
 
-            AttackResult result = WeaponManager.Instance.RequestAttack(attackerId, currentWeapon.ItemID, targetPlanet, tileId, out var attack);
+            AttackResult result = WeaponManager.Instance.RequestAttack(attackerId, currentWeapon.ItemID, targetPlanet, tileId, out var attackUpdate);
             Debug.Log($"Attack result: {result}");
             AttackResultClientRpc(result);
         }

@@ -234,7 +234,7 @@ namespace ZenleVia.PlanetFactory
         public void Place(TileContentID id, HexTile tile, int rotationIndex)
         {
             // Zero is treated as the empty content ID and is never sent to the server.
-            if (id == (TileContentID)0) return;
+            if (id == new TileContentID(TileContentID.INVALID_ID)) return;
 
             PlaceServerRpc(id, tile.Data.ID, rotationIndex);
         }
@@ -317,9 +317,8 @@ namespace ZenleVia.PlanetFactory
 
             foreach (var stack in data.PlacementCosts)
             {
-                // Rounds each cost separately, e.g. quantity 5 at ratio 0.5 refunds 3, since
-                // Mathf.RoundToInt rounds halves to even and 2.5 becomes 2 only when even; here
-                // 2.5 rounds to 2.
+                // Rounds each cost separately, and Mathf.RoundToInt rounds halves to even, so
+                // quantity 5 at ratio 0.5 refunds 2.
                 int refundAmount = Mathf.RoundToInt(stack.quantity * ratio);
                 player.PlayerResources.AddResource(stack.itemID, refundAmount, out _);
             }

@@ -71,8 +71,7 @@ namespace ZenleVia.PlanetFactory
             {
                 // Created at runtime and not parented, so it lives in the scene root apart from
                 // the manager.
-                GameObject t = new GameObject("CameraFollowTarget");
-                FollowTransform = t.transform;
+                FollowTransform = new GameObject("CameraFollowTarget").transform;
             }
 
             // Push the base mode

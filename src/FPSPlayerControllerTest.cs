@@ -75,10 +75,10 @@ namespace ZenleVia.PlanetFactory
 
         private void ApplyGravity()
         {
-            Vector3 gravityDir = (transform.position - planet.position).normalized;
+            Vector3 upDir = (transform.position - planet.position).normalized;
             // Pulls toward the planet centre at a constant acceleration, independent of distance
             // and mass.
-            rb.AddForce(-gravityDir * gravity, ForceMode.Acceleration);
+            rb.AddForce(-upDir * gravity, ForceMode.Acceleration);
         }
 
         private void AlignToPlanet()
@@ -106,29 +106,29 @@ namespace ZenleVia.PlanetFactory
             float horizontal = input.x;
             float vertical = input.y;
 
-            Vector3 gravityDir = GetGravityDirection();
+            Vector3 upDir = GetUpDirection();
 
             // Projected forward/right on the surface plane
-            Vector3 forward = Vector3.Cross(transform.right, gravityDir);
-            Vector3 right = Vector3.Cross(gravityDir, forward);
+            Vector3 forward = Vector3.Cross(transform.right, upDir);
+            Vector3 right = Vector3.Cross(upDir, forward);
 
             // Normalizing keeps diagonal speed equal to straight speed; zero input yields a zero
             // vector.
             Vector3 moveDir = (forward * vertical + right * horizontal).normalized;
 
             // Velocity only along surface
-            Vector3 velocity = Vector3.ProjectOnPlane(rb.linearVelocity, gravityDir);
+            Vector3 velocity = Vector3.ProjectOnPlane(rb.linearVelocity, upDir);
             // Cancels surface-plane velocity each step, so with no input the player stops at once
             // while vertical velocity from gravity and jumps is kept.
-            Vector3 desiredVelocity = moveDir * moveSpeed - velocity;
+            Vector3 velocityChange = moveDir * moveSpeed - velocity;
 
-            rb.AddForce(desiredVelocity, ForceMode.VelocityChange);
+            rb.AddForce(velocityChange, ForceMode.VelocityChange);
         }
 
         private void Jump()
         {
-            // GetGravityDirection points away from the planet centre, so the jump goes along it.
-            rb.AddForce(GetGravityDirection() * jumpForce, ForceMode.Impulse);
+            // GetUpDirection points away from the planet centre, so the jump goes along it.
+            rb.AddForce(GetUpDirection() * jumpForce, ForceMode.Impulse);
         }
 
         // -------------------
@@ -156,13 +156,13 @@ namespace ZenleVia.PlanetFactory
 
         private void CheckGrounded()
         {
-            Ray ray = new Ray(transform.position, -GetGravityDirection());
+            Ray ray = new Ray(transform.position, -GetUpDirection());
             // Casts 1.3 units from the player centre toward the planet; colliders on the player
             // itself can also count as ground.
             isGrounded = Physics.Raycast(ray, 1.3f); // Check slightly below player
         }
 
-        private Vector3 GetGravityDirection()
+        private Vector3 GetUpDirection()
         {
             return (transform.position - planet.position).normalized;
         }

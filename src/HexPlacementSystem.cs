@@ -57,18 +57,18 @@ namespace ZenleVia.PlanetFactory
 			// context are not shown.
 			for (int i = 0; i < 6; i++)
 			{
-				GameObject spheres = CreateDebugSphere(Color.red);
-				spheres.name = $"OutputDebugSphere_{i}";
-				spheres.SetActive(false);
-				outputDebugSpheres.Add(spheres);
+				GameObject sphere = CreateDebugSphere(Color.red);
+				sphere.name = $"OutputDebugSphere_{i}";
+				sphere.SetActive(false);
+				outputDebugSpheres.Add(sphere);
 			}
 
 			for (int i = 0; i < 6; i++)
 			{
-				GameObject spheres = CreateDebugSphere(Color.green);
-				spheres.name = $"InputDebugSphere_{i}";
-				spheres.SetActive(false);
-				inputDebugSpheres.Add(spheres);
+				GameObject sphere = CreateDebugSphere(Color.green);
+				sphere.name = $"InputDebugSphere_{i}";
+				sphere.SetActive(false);
+				inputDebugSpheres.Add(sphere);
 			}
 		}
 

@@ -46,7 +46,7 @@ namespace ZenleVia.PlanetFactory
             get
             {
                 if (_owner == null && IsSpawned)
-                    _owner = PlayerManager.Instance.GetPlayerObjects(OwnerClientId)?.Item1;
+                    _owner = PlayerManager.Instance.GetPlayerObjects(OwnerClientId)?.player;
                 return _owner;
             }
         }

@@ -49,8 +49,7 @@ namespace ZenleVia.PlanetFactory
 
         private void InitializePlayer()
         {
-            var tuple = PlayerManager.Instance.PlayerLookup[OwnerClientId];
-            PlayerPlanet = tuple.Item2;
+            PlayerPlanet = PlayerManager.Instance.PlayerLookup[OwnerClientId].planet;
             PlayerResources = GetComponent<PlayerResources>();
             ActionStack = GetComponent<ActionStack>();
 

@@ -62,8 +62,7 @@ namespace ZenleVia.PlanetFactory
                     return;
                 }
 
-                UnityEngine.Object popupObj = UnityEngine.Object.Instantiate(popupPrefab);
-                popupInstance = ((GameObject)popupObj).GetComponent<PopupWindowUI>();
+                popupInstance = UnityEngine.Object.Instantiate(popupPrefab).GetComponent<PopupWindowUI>();
             }
 
             isInitialized = true;

@@ -47,8 +47,8 @@ namespace ZenleVia.PlanetFactory
             }
 
             // tint=1 makes the sprite take the text colour.
-            string tmprite = $"<sprite name=\"{itemData.GetTMPSpriteAssetName()}\" tint=1>";
-            quantityText.text = $"{tmprite} {newQuantity}";
+            string spriteTag = $"<sprite name=\"{itemData.GetTMPSpriteAssetName()}\" tint=1>";
+            quantityText.text = $"{spriteTag} {newQuantity}";
         }
 
         /// <summary>

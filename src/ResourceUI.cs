@@ -172,10 +172,10 @@ namespace ZenleVia.PlanetFactory
             // Format text for display
             string prefix = energyPerSecond > 0.01f ? "+" : "";
             string htmlCode = ColorUtility.ToHtmlStringRGB(textColor);
-            string tmprite = $"<sprite name=\"{energyIconName}\" tint=1>";
+            string spriteTag = $"<sprite name=\"{energyIconName}\" tint=1>";
             // Example: 2.345 per second with satisfaction ignored renders as green "+2.3/s"; in
             // the dead zone, 0.004 renders white as "0.0/s".
-            string formattedText = $"{tmprite} <color=#{htmlCode}>{prefix}{energyPerSecond:F1}/s{suffix}</color>";
+            string formattedText = $"{spriteTag} <color=#{htmlCode}>{prefix}{energyPerSecond:F1}/s{suffix}</color>";
 
             energyCounter.SetText(formattedText);
         }

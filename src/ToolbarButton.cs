@@ -61,12 +61,12 @@ namespace ZenleVia.PlanetFactory
                 {
                     throw new System.Exception($"ToolbarButton prefab not found");
                 }
-                if (!prefabObject.TryGetComponent(out ToolbarButton toolbarButtonInstance))
+                if (!prefabObject.TryGetComponent(out ToolbarButton prefabButton))
                 {
                     throw new System.Exception($"ToolbarButton component missing on prefab");
                 }
 
-                ToolbarButton.prefab = toolbarButtonInstance;
+                ToolbarButton.prefab = prefabButton;
             }
 
             return Instantiate(prefab);

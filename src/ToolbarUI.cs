@@ -39,7 +39,7 @@ namespace ZenleVia.PlanetFactory
         /// <summary>
         /// The exact delegate instances are kept so the same delegates can be unsubscribed later.
         /// </summary>
-        private readonly List<(InputAction action, Action<InputAction.CallbackContext> phase)> registeredActions = new();
+        private readonly List<(InputAction action, Action<InputAction.CallbackContext> callback)> registeredActions = new();
 
         private bool cancelEnabled;
         private NetworkPlayer localPlayer;
@@ -75,9 +75,9 @@ namespace ZenleVia.PlanetFactory
                         {
                             // All hotkeys share one handler, which finds its button through
                             // buttonMap using the action that fired.
-                            var phase = new Action<InputAction.CallbackContext>(OnToolbarKeyPressed);
-                            inputAction.performed += phase;
-                            registeredActions.Add((inputAction, phase));
+                            var callback = new Action<InputAction.CallbackContext>(OnToolbarKeyPressed);
+                            inputAction.performed += callback;
+                            registeredActions.Add((inputAction, callback));
                         }
                     }
 
@@ -206,11 +206,11 @@ namespace ZenleVia.PlanetFactory
 
         private void UnregisterAllActions()
         {
-            foreach (var (action, phase) in registeredActions)
+            foreach (var (action, callback) in registeredActions)
             {
                 if (action is not null)
                 {
-                    action.performed -= phase;
+                    action.performed -= callback;
                 }
             }
             registeredActions.Clear();
@@ -297,19 +297,18 @@ namespace ZenleVia.PlanetFactory
                 Destroy(transform.GetChild(i).gameObject);
             }
         }
-        private string GetKeybindingDisplayName(InputAction actionReference)
+        private string GetKeybindingDisplayName(InputAction action)
         {
-            if (actionReference is null)
+            if (action is null)
             {
                 return "";
             }
 
-            var bindings = actionReference.bindings;
+            var bindings = action.bindings;
             if (bindings.Count > 0)
             {
                 // Only the first binding is shown.
-                var display = bindings[0].ToDisplayString();
-                return display;
+                return bindings[0].ToDisplayString();
             }
             return "";
         }

@@ -40,7 +40,7 @@ namespace ZenleVia.PlanetFactory
                 canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera,
                 out var localMouse);
 
-            const float offsetX = 20f;
+            const float cursorOffset = 20f;
             var panelSize = panel.rect.size;
             var refSize = canvasRect.rect.size;
 
@@ -54,18 +54,18 @@ namespace ZenleVia.PlanetFactory
 
             // The maths treats the panel's position as its top-left corner, extending right and
             // down.
-            var desiredX = localMouse.x + offsetX;
+            var desiredX = localMouse.x + cursorOffset;
             if (desiredX + panelSize.x > maxX)
             {
                 // Flips to the left of the cursor. With maxX 960, mouse x 800 and panel width 300:
                 // 820 + 300 > 960, so x becomes 800 - 20 - 300 = 480.
-                desiredX = localMouse.x - offsetX - panelSize.x;
+                desiredX = localMouse.x - cursorOffset - panelSize.x;
             }
 
-            var desiredY = localMouse.y - offsetX;
+            var desiredY = localMouse.y - cursorOffset;
             if (desiredY - panelSize.y < minY)
             {
-                desiredY = localMouse.y + offsetX + panelSize.y;
+                desiredY = localMouse.y + cursorOffset + panelSize.y;
             }
 
             // Clamping after the flips keeps the panel inside even when neither side fits.

@@ -9,9 +9,9 @@ namespace ZenleVia.PlanetFactory
         /// Reports failure through the response callback instead of throwing.
         /// </summary>
         [ConsoleCommand("error", "Prints an error")]
-        private static void ErrorCommand(CommandResponseDelegate r)
+        private static void ErrorCommand(CommandResponseDelegate response)
         {
-            r("This is an command error.", false);
+            response("This is an command error.", false);
         }
 
 

@@ -497,16 +497,16 @@ namespace ZenleVia.PlanetFactory
         }
 
         [ConsoleCommand("weaponmanager_toggle_bypass_validation", "Toggles bypassing attack validation for testing purposes.", Flags = CommandFlags.Local)]
-        private void ToggleBypassValidationChat(CommandResponseDelegate repsonse)
+        private void ToggleBypassValidationChat(CommandResponseDelegate response)
         {
             if (!IsServer)
             {
-                repsonse("Only the server can toggle bypass validation.", false);
+                response("Only the server can toggle bypass validation.", false);
                 return;
             }
 
             bypassValidation = !bypassValidation;
-            repsonse($"Bypass validation is now {(bypassValidation ? "enabled" : "disabled")}.", true);
+            response($"Bypass validation is now {(bypassValidation ? "enabled" : "disabled")}.", true);
         }
 
         private static IEnumerable<string> TestAttackAutoComplete(int argIndex) => argIndex switch

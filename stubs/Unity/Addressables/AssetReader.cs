@@ -255,19 +255,19 @@ namespace UnityEngine.AddressableAssets
             }
             // A [Serializable] class or struct; a "type" key ([SerializeReference]) picks the runtime type.
             var type = v.ValueKind == JsonValueKind.Object && v.TryGetProperty("type", out var tn) ? ResolveType(tn.GetString()) : t;
-            object obj = type.IsValueType || type.GetConstructor(Declared, Type.EmptyTypes) != null
+            object instance = type.IsValueType || type.GetConstructor(Declared, Type.EmptyTypes) != null
                 ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
             if (v.ValueKind == JsonValueKind.Object)
             {
-                Fill(obj, v, root);
+                Fill(instance, v, root);
             }
             else
             {
                 // Shorthand for a type with one serialized field, e.g. an ItemID written as 5 instead of {"id": 5}.
                 var only = SerializedFields(type).Single();
-                only.SetValue(obj, Convert(v, only.FieldType, root));
+                only.SetValue(instance, Convert(v, only.FieldType, root));
             }
-            return obj;
+            return instance;
         }
 
         /// <summary>

@@ -38,16 +38,16 @@ namespace UnityEngine
             {
                 if (pair.Key is Component && !(pair.Key is Transform && !(pair.Key is RectTransform))) CopyFields(pair.Key, pair.Value, map, 0);
             }
-            Transform rt = root.transform;
+            Transform rootTransform = root.transform;
             if (parent != null)
             {
-                rt.m_Parent = parent;
-                parent.m_Children.Add(rt);
+                rootTransform.m_Parent = parent;
+                parent.m_Children.Add(rootTransform);
             }
             if (world)
             {
-                if (position.HasValue) rt.position = position.Value;
-                if (rotation.HasValue) rt.rotation = rotation.Value;
+                if (position.HasValue) rootTransform.position = position.Value;
+                if (rotation.HasValue) rootTransform.rotation = rotation.Value;
             }
             if (root.activeInHierarchy) EngineLoop.Activate(root);
             return map[original];

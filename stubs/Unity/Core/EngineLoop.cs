@@ -35,7 +35,7 @@ namespace UnityEngine
         private static readonly ConcurrentQueue<Action> s_Posted = new ConcurrentQueue<Action>();
         private static readonly List<(int frame, Action action)> s_NextFrame = new List<(int, Action)>();
         private static readonly LoopContext s_Context = new LoopContext();
-        private static int s_Seq, s_Thread = -1;
+        private static int s_Seq, s_ThreadId = -1;
         private static bool s_InStep;
 
         /// <summary>Raised at the start of every frame, after Time advances (input devices update here).</summary>
@@ -74,7 +74,7 @@ namespace UnityEngine
         {
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
-            s_Thread = Environment.CurrentManagedThreadId;
+            s_ThreadId = Environment.CurrentManagedThreadId;
             s_InStep = true;
             try
             {
@@ -401,7 +401,7 @@ namespace UnityEngine
 
             public override void Send(SendOrPostCallback d, object state)
             {
-                if (Environment.CurrentManagedThreadId == s_Thread)
+                if (Environment.CurrentManagedThreadId == s_ThreadId)
                 {
                     d(state);
                     return;

@@ -329,15 +329,15 @@ namespace UnityEngine.InputSystem
                     for (; i + 1 < bindingList.Count && bindingList[i + 1].isPartOfComposite; i++)
                     {
                         InputBinding part = bindingList[i + 1];
-                        float x = InputSystem.ReadPath(part.path, out _).magnitude;
+                        float amount = InputSystem.ReadPath(part.path, out _).magnitude;
                         switch (part.name.ToLowerInvariant())
                         {
-                            case "up": up = Math.Max(up, x); break;
-                            case "down": down = Math.Max(down, x); break;
-                            case "left": left = Math.Max(left, x); break;
-                            case "right": right = Math.Max(right, x); break;
-                            case "negative": negative = Math.Max(negative, x); break;
-                            case "positive": positive = Math.Max(positive, x); break;
+                            case "up": up = Math.Max(up, amount); break;
+                            case "down": down = Math.Max(down, amount); break;
+                            case "left": left = Math.Max(left, amount); break;
+                            case "right": right = Math.Max(right, amount); break;
+                            case "negative": negative = Math.Max(negative, amount); break;
+                            case "positive": positive = Math.Max(positive, amount); break;
                         }
                     }
                     isVec = b.path.StartsWith("2D", StringComparison.OrdinalIgnoreCase);
