@@ -497,7 +497,7 @@ namespace ZenleVia.PlanetFactory
         }
 
         [ConsoleCommand("weaponmanager_toggle_bypass_validation", "Toggles bypassing attack validation for testing purposes.", Flags = CommandFlags.Local)]
-        private void ToggleBypassValidationChat(CommandResponseDelegate response)
+        private void ToggleBypassValidationCommand(CommandResponseDelegate response)
         {
             if (!IsServer)
             {
